@@ -1,0 +1,184 @@
+using Melbenex.Mobile;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
+
+namespace Melbenex
+{
+    /// <summary> Representação da interface JSON para o sistema nativo </summary>
+    public partial class JSI
+    {
+
+        public bool IsService = false;
+        #region -===-===- Init -===-===-
+
+        /// <summary>
+        /// These are always appended after discovery, so each base module sits after any subclass
+        /// that shares its name, in the same list.
+        /// </summary>
+        private static readonly Type[] BaseModulesTypes = new Type[] { typeof(JSIBase), typeof(JSIEnviorement), typeof(JSIVar), typeof(JSIIni), typeof(JSICrypt), typeof(JSIMedia), typeof(JSIHTTP), typeof(JSIDisk), typeof(JSIUser), typeof(JSIPlatform), typeof(JSIView), typeof(JSIAdmob), typeof(JSISQLi) };
+
+        readonly IWebView webView;
+        readonly Dictionary<string, List<JSIModule>> Modules = new Dictionary<string, List<JSIModule>>();
+
+        /// <summary> Representação da interface JSON para o sistema nativo </summary>
+        public JSI(IWebView webView)
+        {
+            this.webView = webView;
+
+            foreach (System.Type type in EnumerateTypesOfJSIModule<JSIModule>())
+            {
+                // Drops the "JSI" prefix, so JSIBase is registered as "Base". Discovery only keeps
+                // names starting with "JSI".
+                var name = type.Name.Substring(3);
+                // On Win, View and Admob are kept only from types whose namespace contains
+                // ".win.". On other platforms nothing is skipped.
+                if ((name == "View" || name == "Admob") && (A.Platform == "Win" ? !type.FullName.ToLower().Contains(".win.") : false))
+                    continue;
+
+                if (!Modules.ContainsKey(name))
+                    Modules.Add(name, new List<JSIModule>());
+
+                // Each type needs a constructor taking IWebView, or CreateInstance throws and the
+                // JSI constructor fails.
+                Modules[name].Add((JSIModule)Activator.CreateInstance(type, webView));
+            }
+
+        }
+
+        #endregion
+
+        #region -===-===- TaskWork -===-===-
+
+        public String Invoke(String methodPath, String argumentsJSONEncoded)
+        {
+            // A probe call with "?" and empty arguments returns the fixed reply without any
+            // dispatch.
+            if (methodPath == "?" && argumentsJSONEncoded == "")
+                return "vd";
+
+            int splitPosition;
+            string moduleName = null, methodName = null;
+            object[] arguments = null;
+
+            #region Split Methodpath and check if it's valid
+            try
+            {
+                // Splits at the first underscore, so "Crypt_SHA1_hash" goes to module Crypt,
+                // method SHA1_hash. With no underscore IndexOf gives -1, Substring throws and null
+                // is returned.
+                splitPosition = methodPath.IndexOf('_');
+                moduleName = methodPath.Substring(0, splitPosition);
+                methodName = methodPath.Substring(splitPosition + 1);
+            }
+            catch (Exception e)
+            {
+                A.Log(LogLevel.ERROR, "JSI", "Malformed methodPath. " + (e.InnerException != null ? e.InnerException.Message : e.Message), new[] { methodPath, argumentsJSONEncoded });
+                return null;
+            }
+            #endregion
+
+            #region Deserialize arguments
+            try
+            {
+                // An empty string means no arguments. Any other text must be a JSON array.
+                arguments = argumentsJSONEncoded == "" ? null : JsonConvert.DeserializeObject<object[]>(argumentsJSONEncoded);
+            } catch (Exception e)
+            {
+                A.Log(LogLevel.ERROR, "JSI", "Malformed argumentuments JSON. " + (e.InnerException != null ? e.InnerException.Message : e.Message), new[] { moduleName, methodName, argumentsJSONEncoded });
+                return null;
+            }
+            #endregion
+
+            #region Invoke native
+            try
+            {
+                // The result is JSON text. Errors are logged and yield null, which is
+                // indistinguishable from a failed parse.
+                return JsonConvert.SerializeObject(Invoke(moduleName, methodName, arguments, true));
+            }
+            catch (Exception ex)
+            {
+                A.Log(LogLevel.ERROR, "JSI", ex.GetType().Name + ": " + (ex.InnerException != null ? ex.InnerException.Message : ex.Message) + " " + ex.StackTrace, (arguments == null ? new[] { moduleName, methodName } : new object[] { moduleName, methodName, arguments }));
+            }
+            #endregion
+
+            return null;
+        }
+
+        #endregion
+
+        #region -===-===- Methods -===-===-
+
+        private List<System.Type> EnumerateTypesOfJSIModule<T>()
+        {
+            List<System.Type> types = new List<System.Type>();
+            // Pass 1 takes platform assemblies outside the listed prefixes, pass 2 the other
+            // assemblies outside those prefixes, and pass 3 the "Melbenex." ones. The pass order
+            // sets the order of modules in each list.
+            for (byte i = 1; i <= 3; i++)
+            {
+                foreach (Assembly targetAssembly in AppDomain.CurrentDomain.GetAssemblies())
+                {
+                    if ((i == 1 || i == 2) && (
+                        targetAssembly.FullName.StartsWith("Melbenex,") ||
+                        targetAssembly.FullName.StartsWith("Melbenex.") ||
+                        targetAssembly.FullName.StartsWith("mscorlib,") ||
+                        targetAssembly.FullName.StartsWith("Windows,") ||
+                        targetAssembly.FullName.StartsWith("System,") ||
+                        targetAssembly.FullName.StartsWith("System.") ||
+                        targetAssembly.FullName.StartsWith("Xamarin.Forms.") ||
+                        targetAssembly.FullName.StartsWith("Xamarin.Essentials,") ||
+                        targetAssembly.FullName.StartsWith("netstandard,") ||
+                        false)) continue;
+
+                    if (i == 1 && (
+                        !targetAssembly.FullName.Contains(".Win") &&
+                        !targetAssembly.FullName.Contains(".Droid") &&
+                        !targetAssembly.FullName.Contains(".Android") &&
+                        !targetAssembly.FullName.Contains(".iOS") &&
+                        !targetAssembly.FullName.Contains(".UWP") &&
+                        true)) continue;
+
+                    if (i == 2 && (
+                        targetAssembly.FullName.Contains(".Win") ||
+                        targetAssembly.FullName.Contains(".Droid") ||
+                        targetAssembly.FullName.Contains(".HotReload") ||
+                        targetAssembly.FullName.Contains(".Android") ||
+                        targetAssembly.FullName.Contains(".iOS") ||
+                        targetAssembly.FullName.Contains(".UWP") ||
+                        false)) continue;
+
+                    if (i == 3 && (
+                        !targetAssembly.FullName.StartsWith("Melbenex.") ||
+                        false)) continue;
+
+                    foreach (System.Type type in targetAssembly.GetTypes())
+                        if (type.IsClass && type.IsSubclassOf(typeof(T)) && type.Name.StartsWith("JSI"))
+                            types.Add(type);
+                }
+            }
+
+            // Base types can also be found in pass 3 if they live in a "Melbenex." assembly, so
+            // duplicates are possible.
+            types.AddRange(BaseModulesTypes);
+
+            return types;
+        }
+
+        /// <summary> Converte ParameterInfo[] para string de argumentos com tipo e nome </summary>
+        private string ParametersInfoAsLine(ParameterInfo[] parametersInfo)
+        {
+            string line = "";
+            foreach (var parameterInfo in parametersInfo)
+                line += ", " + parameterInfo.ParameterType.Name + " " + parameterInfo.Name + (parameterInfo.HasDefaultValue ? " = \"" + (parameterInfo.DefaultValue == null ? "null" : parameterInfo.DefaultValue.ToString()) + "\"" : "");
+            // Strips the leading ", " that the loop adds before every entry.
+            return (line == "") ? "" : line.Substring(2);
+        }
+
+        #endregion
+
+    }
+}

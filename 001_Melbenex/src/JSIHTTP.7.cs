@@ -1,0 +1,6 @@
+namespace Melbenex
+{
+    public partial class JSIHTTP : JSIModule
+    {
+    }
+}
