@@ -1,7 +1,8 @@
-using Melbenex.Mobile;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 
@@ -106,6 +107,77 @@ namespace Melbenex
             #endregion
 
             return null;
+        }
+
+        /// <summary>
+        /// Calls the first module of that name (platform before base) with a public method of that
+        /// name whose parameters take the arguments; missing trailing ones take their defaults.
+        /// Arguments decoded from the page's JSON are converted to the parameter types.
+        /// </summary>
+        public dynamic Invoke(string moduleName, string methodName, object[] arguments = null, bool fromJSON = false)
+        {
+            if (!Modules.ContainsKey(moduleName))
+                throw new MissingMethodException("No module named " + moduleName);
+
+            var signatures = new List<string>();
+            foreach (JSIModule module in Modules[moduleName])
+                foreach (MethodInfo method in module.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static))
+                {
+                    if (method.Name != methodName)
+                        continue;
+
+                    var parameters = method.GetParameters();
+                    signatures.Add(module.GetType().FullName + "." + methodName + "(" + ParametersInfoAsLine(parameters) + ")");
+
+                    var values = Arguments(parameters, arguments ?? new object[0], fromJSON);
+                    if (values != null)
+                        return method.Invoke(method.IsStatic ? null : module, values);
+                }
+
+            throw new MissingMethodException("No " + moduleName + "_" + methodName + " takes these arguments. Signatures: " + (signatures.Count == 0 ? "none" : string.Join("; ", signatures)));
+        }
+
+        /// <summary> The values for the parameters, or null when the arguments don't fit them </summary>
+        private object[] Arguments(ParameterInfo[] parameters, object[] arguments, bool fromJSON)
+        {
+            if (arguments.Length > parameters.Length)
+                return null;
+
+            var values = new object[parameters.Length];
+            for (int i = 0; i < parameters.Length; i++)
+            {
+                var type = parameters[i].ParameterType;
+                if (i >= arguments.Length)
+                {
+                    if (!parameters[i].HasDefaultValue)
+                        return null;
+                    values[i] = parameters[i].DefaultValue;
+                }
+                else if (arguments[i] == null)
+                {
+                    if (type.IsValueType && Nullable.GetUnderlyingType(type) == null)
+                        return null;
+                }
+                else if (type.IsInstanceOfType(arguments[i]))
+                    values[i] = arguments[i];
+                else if (!fromJSON)
+                    return null;
+                else if (type == typeof(JavascriptCallback) && arguments[i] is string script)
+                    values[i] = new JavascriptCallback(webView, script);
+                else if (arguments[i] is JToken || (arguments[i] is long || arguments[i] is double) && type.IsPrimitive && type != typeof(bool) && type != typeof(char))
+                    try
+                    {
+                        values[i] = arguments[i] is JToken token ? token.ToObject(type) : Convert.ChangeType(arguments[i], type);
+                    }
+                    catch
+                    {
+                        return null;
+                    }
+                else
+                    return null;
+            }
+
+            return values;
         }
 
         #endregion

@@ -7,7 +7,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 
-using static A;
+using static Melbenex.A;
 
 namespace Melbenex
 {
@@ -30,7 +30,7 @@ namespace Melbenex
             {
                 // Runs the same request again with a null callback, which makes it synchronous,
                 // and passes its reply text to the callback; the caller gets null at once.
-                Helper.RunOnSafeThread(() =>
+                A.Helper.RunOnSafeThread(() =>
                 {
                     callback?.Invoke(
                         SendBodyRequest(verb, url, data, null, clientId)
@@ -39,7 +39,7 @@ namespace Melbenex
                 });
                 return null;
             }
-            return (string) Helper.RunOnAwaitedTask(async () =>
+            return (string) A.Helper.RunOnAwaitedTask(async () =>
             {
                 HttpContent content;
                 if (typeof(Dictionary<string, string>).Equals(((object)data).GetType()))
@@ -80,7 +80,7 @@ namespace Melbenex
                 var responseContent = new StreamReader(await response.Content.
                     ReadAsStreamAsync()).ReadToEnd();
                 if (!response.IsSuccessStatusCode)
-                    Log(LogLevel.ERR, "JSI.HTTP." + verb, "HTTP response error status code",
+                    Log(LogLevel.ERROR, "JSI.HTTP." + verb, "HTTP response error status code",
                         clientId, url, response.StatusCode, responseContent);
                 // The reply text of a failed request is returned only when
                 // ReturnContentOnNavigateError is set; otherwise null is returned.

@@ -1,4 +1,3 @@
-using A = Melbenex.Helper;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
@@ -16,7 +15,7 @@ namespace Melbenex
         {
             if (callback != null)
             {
-                A.RunOnSafeThread(() =>
+                A.Helper.RunOnSafeThread(() =>
                 {
                     callback?.Invoke(SendUploadRequest(verb, url, data, attachments, null, clientId));
                 });
@@ -24,7 +23,7 @@ namespace Melbenex
             }
             else
             {
-                return A.RunOnAwaitedTask(async () =>
+                return A.Helper.RunOnAwaitedTask(async () =>
                 {
                     HttpContent content = new MultipartFormDataContent();
                     if (data != null)
@@ -90,7 +89,7 @@ namespace Melbenex
                                     ByteArrayContent attachment;
                                     if (x["thumb"] != null && x["thumb"]["px"] != null && x["thumb"]["quality"] != null)
                                     {
-                                        attachment = new ByteArrayContent(A.ResizeImageToBytes(source, (int)x["thumb"]["quality"].Value, (int)x["thumb"]["px"].Value, -1));
+                                        attachment = new ByteArrayContent(A.Helper.ResizeImageToBytes(source, (int)x["thumb"]["quality"].Value, (int)x["thumb"]["px"].Value, -1));
                                     }
                                     else
                                     {
@@ -177,7 +176,7 @@ namespace Melbenex
                     string responseText = new System.IO.StreamReader(await response.Content.ReadAsStreamAsync()).ReadToEnd();
                     if (!response.IsSuccessStatusCode)
                     {
-                        A.Log(LogSeverities.Error, "JSI.HTTP.upload (" + verb + ")", "HTTP response error status code", clientId, url, response.StatusCode, responseText);
+                        A.Log(LogLevel.ERROR, "JSI.HTTP.upload (" + verb + ")", "HTTP response error status code", clientId, url, response.StatusCode, responseText);
                     }
                     return (!response.IsSuccessStatusCode && !configuration("ReturnContentOnNavigateError", clientId)) ? null : responseText;
                 });

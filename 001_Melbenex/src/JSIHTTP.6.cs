@@ -63,7 +63,7 @@ namespace Melbenex
                 domain = domain.ToLower().Replace("https://", "").Replace("http://", "");
 
             if (domain != null && domain.StartsWith("."))
-                domain.Substring(1);
+                domain = domain.Substring(1);
 
             var cookies = new List<Cookie>();
             var cc = Cookies(clientId);
@@ -134,7 +134,7 @@ namespace Melbenex
                 }
                 catch
                 {
-                    A.Log(LogType.INFO, "JSI.HTTP.Cookies_set", "Inválid cookie data", new object[] {cookie});
+                    A.Log(LogLevel.INFO, "JSI.HTTP.Cookies_set", "Inválid cookie data", new object[] {cookie});
                 }
 
             return null;

@@ -84,7 +84,7 @@ namespace Melbenex
 
             if (!response.IsSuccessStatusCode)
             {
-                A.Log(LogType.ERROR, "JSI.HTTP.downloadBytesAsync", "HTTP response error status code", clientId, url, response.StatusCode, await response.Content.ReadAsStringAsync());
+                A.Log(LogLevel.ERROR, "JSI.HTTP.downloadBytesAsync", "HTTP response error status code", clientId, url, response.StatusCode, await response.Content.ReadAsStringAsync());
             }
 
             return await response.Content.ReadAsByteArrayAsync();
@@ -146,7 +146,7 @@ namespace Melbenex
             if (callback != null)
             {
                 _ = A.Helper.RunOnSafeThread(() => {
-                    callback(get(url, null, clientId));
+                    callback.Invoke(get(url, null, clientId));
                 });
                 return null;
             }
@@ -157,7 +157,7 @@ namespace Melbenex
                 string content = new StreamReader(await response.Content.ReadAsStreamAsync()).ReadToEnd();
                 if (!response.IsSuccessStatusCode)
                 {
-                    A.Log(LogType.ERROR, "JSI.HTTP.get", "HTTP response error 0 code", clientId, url, response.StatusCode, content);
+                    A.Log(LogLevel.ERROR, "JSI.HTTP.get", "HTTP response error 0 code", clientId, url, response.StatusCode, content);
                 }
                 return !response.IsSuccessStatusCode && !configuration("ReturnContentOnNavigateError", clientId) ? null : content;
             });
@@ -169,7 +169,7 @@ namespace Melbenex
             {
                 _ = A.Helper.RunOnSafeThread(() =>
                 {
-                    callback(download(url, destinationFile, null, clientId), url, destinationFile);
+                    callback.Invoke(download(url, destinationFile, null, clientId), url, destinationFile);
                 });
                 return false;
             }
@@ -180,7 +180,7 @@ namespace Melbenex
                 SetLastResponse(clientId, response);
                 if (!response.IsSuccessStatusCode)
                 {
-                    A.Log(LogType.ERROR, "JSI.HTTP.download", "HTTP response error status code", clientId, url, response.StatusCode, new StreamReader(await response.Content.ReadAsStreamAsync()).ReadToEnd());
+                    A.Log(LogLevel.ERROR, "JSI.HTTP.download", "HTTP response error status code", clientId, url, response.StatusCode, new StreamReader(await response.Content.ReadAsStreamAsync()).ReadToEnd());
 
                 }
                 if (!response.IsSuccessStatusCode)

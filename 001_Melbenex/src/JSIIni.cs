@@ -14,7 +14,7 @@ namespace Melbenex
         public void Init()
         {
             if (path != null) return;
-            string appData = webView.JSI.Invoke("Enviorement", "Path_data");
+            string appData = webView.JSI.Invoke("Enviorement", "Path_data", null, false);
             path = appData + "Melbenex/JSI.Ini/";
             if (!Directory.Exists(path)) Directory.CreateDirectory(path);
         }
