@@ -5,6 +5,8 @@ using Android.Gms.Ads;
 using Android.Content;
 using Android.App;
 
+[assembly: ExportRenderer (typeof (Melbenex.AdmobBannerView), typeof (Melbenex.Droid.AdmobBannerViewRenderer))]
+
 namespace Melbenex.Droid
 {
 	public class AdmobBannerViewRenderer : ViewRenderer<AdmobBannerView, AdView>

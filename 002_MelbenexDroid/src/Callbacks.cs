@@ -1,10 +1,8 @@
 using System;
 using Xamarin.Forms.Platform.Android;
-using Android.Util;
 using Android.Gms.Ads;
 using Android.Gms.Ads.Initialization;
 using Android.Gms.Ads.Interstitial;
-using Android.Gms.Ads.AppOpen;
 using Android.Gms.Ads.Rewarded;
 using Android.Gms.Ads.RewardedInterstitial;
 

@@ -5,6 +5,8 @@ using Android.Content;
 using Android.OS;
 using Android.Net;
 
+[assembly: Xamarin.Forms.Dependency (typeof (Melbenex.Droid.DependencyPlatform))]
+
 namespace Melbenex.Droid
 {
 	/// <summary>

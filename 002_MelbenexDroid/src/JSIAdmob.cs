@@ -1,9 +1,9 @@
 using Android.Gms.Ads;
 using Android.Gms.Ads.Initialization;
-using Android.Gms.Ads.AppOpen;
 using Android.Gms.Ads.Interstitial;
 using Android.Gms.Ads.Rewarded;
 using Android.Gms.Ads.RewardedInterstitial;
+using Xamarin.Forms;
 
 namespace Melbenex.Droid
 {
@@ -197,6 +197,33 @@ namespace Melbenex.Droid
 			this.rewardedInterstitial.Show ((Android.App.Activity)this.webView.Renderer.NativePage, rewardedListener);
 			this.rewardedInterstitial = null;
 			this.rewardedInterstitialCallback = null;
+		}
+
+		/// <summary>
+		/// Puts a banner into the page's holder at that position ("top" or "bottom") and shows
+		/// the holders.
+		/// </summary>
+		public void Banner_show (string unitId, string position = "bottom", string unitSize = "adaptive")
+		{
+			A.Helper.RunOnMainThread (() => {
+				Page page = (Page)this.webView.Renderer.Page;
+				StackLayout holder = page.FindByName<StackLayout> ("bannerview_" + position);
+				holder.Children.Clear ();
+				holder.Children.Add (new AdmobBannerView { unitId = unitId, unitSize = unitSize, width = page.Width, webView = this.webView, viewName = "bannerview_" + position });
+				holder.IsVisible = true;
+				page.FindByName<StackLayout> ("adview_" + position).IsVisible = true;
+			});
+		}
+
+		public void Banner_hide (string viewName)
+		{
+			A.Helper.RunOnMainThread (() => {
+				Page page = (Page)this.webView.Renderer.Page;
+				StackLayout holder = page.FindByName<StackLayout> (viewName);
+				holder.Children.Clear ();
+				holder.IsVisible = false;
+				page.FindByName<StackLayout> (viewName.Replace ("bannerview_", "adview_")).IsVisible = false;
+			});
 		}
 
 		public JSIAdmob (IWebView webView) : base (webView)

@@ -1,9 +1,6 @@
 using System.Security.Cryptography;
 using Android.App;
 using Android.Gms.Ads;
-using Android.Gms.Ads.Appopen;
-using Android.Gms.Ads.InterstitialAd;
-using Android.Gms.AdsActivity;
 using Android.Gms.Ads.Rewarded;
 using Android.OS;
 using Xamarin.Essentials;

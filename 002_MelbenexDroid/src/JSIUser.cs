@@ -3,9 +3,6 @@ using System.Security.Cryptography;
 using System.Collections.Generic;
 using Android.App;
 using Android.Gms.Ads;
-using Android.Gms.Ads.Appopen;
-using Android.Gms.Ads.InterstitialAd;
-using Android.Gms.AdsActivity;
 using Android.Gms.Ads.Rewarded;
 using Android.OS;
 using Xamarin.Essentials;
@@ -75,7 +72,7 @@ namespace Melbenex.Droid
         /// </summary>
         public void notification(string title, string text, int id = -1)
         {
-            string channelId = webView.JSI.Invoke("Enviorement", "App_name");
+            string channelId = webView.JSI.Invoke("Enviorement", "App_name", null, false);
 
             int icon = 0;
             try

@@ -1,11 +1,13 @@
 using System;
 using Android.Content;
-using Android.Util;
 using Android.Webkit;
 using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using A = Melbenex.Resolver;
+using A = Melbenex.A;
+
+[assembly: ExportRenderer(typeof(Melbenex.Renderer), typeof(Melbenex.Droid.Renderer))]
+[assembly: ExportRenderer(typeof(Melbenex.CustomScrollView), typeof(Melbenex.Droid.CustomScrollViewRenderer))]
 
 namespace Melbenex.Droid
 {
@@ -192,7 +194,7 @@ namespace Melbenex.Droid
 
             public override bool OnJsPrompt(global::Android.Webkit.WebView webview, string url, string prompt, string defaultValue, JsPromptResult completionHandler)
             {
-                if (prompt.Length < 5 || prompt[0..5] != "Melbenex:")
+                if (prompt.Length < 9 || prompt[0..9] != "Melbenex:")
                 {
                     var context = webview.Context;
                     var input = new EditText(context)
@@ -214,7 +216,7 @@ namespace Melbenex.Droid
                     return true;
                 }
 
-                completionHandler.Confirm(webView.JSI(prompt[5..], defaultValue));
+                completionHandler.Confirm(webView.JSI.Invoke(prompt[9..], defaultValue));
                 return true;
             }
 

@@ -9,6 +9,19 @@ namespace WikiJump.Droid {
             }
         }
         
+        public partial class Mipmap {
+            
+            // aapt resource value: 0x7f0d0000
+            public const int icon = 2131558400;
+            
+            static Mipmap() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Mipmap() {
+            }
+        }
+        
         public partial class Xml {
             
             // aapt resource value: 0x7f130000

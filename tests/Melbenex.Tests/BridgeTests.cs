@@ -4,10 +4,6 @@ using SixLabors.ImageSharp.PixelFormats;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
-using System.Threading.Tasks;
 using Xunit;
 
 namespace Melbenex.Tests
@@ -22,13 +18,8 @@ namespace Melbenex.Tests
 
     public class BridgeTests
     {
-        readonly RecordingRenderer renderer;
-        readonly JSI jsi;
-
-        public BridgeTests()
-        {
-            jsi = RecordingRenderer.Rendered(new WebView(), out renderer).JSI;
-        }
+        readonly JSI jsi = Phone.WebView.JSI;
+        readonly int mark = Phone.Mark();
 
         string Call(string path, object arguments) => jsi.Invoke(path, JsonConvert.SerializeObject(arguments));
 
@@ -43,16 +34,16 @@ namespace Melbenex.Tests
         public void Base_callbacks_timers_and_chance()
         {
             Assert.Equal("\"x\"", Call("Base_test", new object[] { "x", "function (v){ tested(v); }" }));
-            Assert.Contains("new function (v){ tested(v); }(\"x\");", renderer.Scripts);
+            Assert.True(Phone.Printed(mark, "[script] new function (v){ tested(v); }(\"x\");"));
 
             Call("Base_invoke", new object[] { "function (a, b){ invoked(a, b); }", new object[] { "a", true } });
-            Assert.Contains("new function (a, b){ invoked(a, b); }(\"a\", true);", renderer.Scripts);
+            Assert.True(Phone.Printed(mark, "[script] new function (a, b){ invoked(a, b); }(\"a\", true);"));
 
             Call("Base_setTimeout", new object[] { 50, "function (){ fired(); }" });
             var cancelled = Call("Base_setTimeout", new object[] { 300, "function (){ cancelled(); }" });
             Call("Base_cancelTimeout", new object[] { int.Parse(cancelled) });
-            Assert.True(renderer.Evaluated("fired()"));
-            Assert.False(renderer.Evaluated("cancelled()", 600));
+            Assert.True(Phone.Printed(mark, "fired()"));
+            Assert.False(Phone.Printed(mark, "cancelled()", 600));
 
             for (int i = 0; i < 50; i++)
                 Assert.InRange(int.Parse(Call("Base_rand", new object[] { 3, 5 })), 3, 5);
@@ -83,7 +74,7 @@ namespace Melbenex.Tests
         public void Ini_value_survives_a_new_web_view()
         {
             Call("Ini_set", new object[] { "Survivor", new[] { 1, 2 } });
-            var other = RecordingRenderer.Rendered(new WebView(), out _).JSI;
+            var other = new WebView().JSI;
             Assert.Equal("[1,2]", other.Invoke("Ini_get", "[\"survivor\"]"));
             other.Invoke("Ini_unset", "[\"survivor\"]");
             Assert.Equal("false", Call("Ini_isset", new object[] { "survivor" }));
@@ -117,57 +108,28 @@ namespace Melbenex.Tests
         [Fact]
         public void HTTP_verbs_upload_cookie_and_header()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
-            listener.Stop();
-            var server = new HttpListener();
-            server.Prefixes.Add(url);
-            server.Start();
-            Task.Run(() =>
-            {
-                while (server.IsListening)
-                {
-                    var context = server.GetContext();
-                    var request = context.Request;
-                    var reply = request.HttpMethod + " " + request.Url.AbsolutePath + " " + request.Headers["X-Test"] + " " + request.Headers["Cookie"] + " " + new StreamReader(request.InputStream).ReadToEnd();
-                    if (request.Url.AbsolutePath == "/cookie")
-                        context.Response.AppendHeader("Set-Cookie", "served=yes; Path=/");
-                    if (request.Url.AbsolutePath == "/missing")
-                        context.Response.StatusCode = 404;
-                    using (var writer = new StreamWriter(context.Response.OutputStream))
-                        writer.Write(reply);
-                }
-            });
+            var url = Phone.Server;
+            Call("HTTP_Header_set", new object[] { "X-Test", "h1" });
+            Call("HTTP_Cookie_setValue", new object[] { "http://127.0.0.1", "sent", "a b" });
 
-            try
-            {
-                Call("HTTP_Header_set", new object[] { "X-Test", "h1" });
-                Call("HTTP_Cookie_setValue", new object[] { "http://127.0.0.1", "sent", "a b" });
+            Assert.Equal("GET /g h1 sent=a%20b ", JsonConvert.DeserializeObject<string>(Call("HTTP_get", new object[] { url + "g" })));
+            Assert.Equal("POST /p h1 sent=a%20b a=1", JsonConvert.DeserializeObject<string>(Call("HTTP_post", new object[] { url + "p", new { a = "1" } })));
+            Assert.Equal("PUT /u h1 sent=a%20b text", JsonConvert.DeserializeObject<string>(Call("HTTP_put", new object[] { url + "u", "text" })));
+            Assert.StartsWith("DELETE /d h1", JsonConvert.DeserializeObject<string>(Call("HTTP_delete", new object[] { url + "d" })));
 
-                Assert.Equal("GET /g h1 sent=a%20b ", JsonConvert.DeserializeObject<string>(Call("HTTP_get", new object[] { url + "g" })));
-                Assert.Equal("POST /p h1 sent=a%20b a=1", JsonConvert.DeserializeObject<string>(Call("HTTP_post", new object[] { url + "p", new { a = "1" } })));
-                Assert.Equal("PUT /u h1 sent=a%20b text", JsonConvert.DeserializeObject<string>(Call("HTTP_put", new object[] { url + "u", "text" })));
-                Assert.StartsWith("DELETE /d h1", JsonConvert.DeserializeObject<string>(Call("HTTP_delete", new object[] { url + "d" })));
+            var file = TempPath("upload.txt");
+            File.WriteAllText(file, "attached");
+            var upload = JsonConvert.DeserializeObject<string>(Call("HTTP_Post_upload", new object[] { url + "up", new { k = "v" }, new[] { new { source = file, id = "f", name = "upload.txt" } } }));
+            Assert.Contains("attached", upload);
+            Assert.Contains("name=k", upload);
 
-                var file = TempPath("upload.txt");
-                File.WriteAllText(file, "attached");
-                var upload = JsonConvert.DeserializeObject<string>(Call("HTTP_Post_upload", new object[] { url + "up", new { k = "v" }, new[] { new { source = file, id = "f", name = "upload.txt" } } }));
-                Assert.Contains("attached", upload);
-                Assert.Contains("name=k", upload);
+            Call("HTTP_get", new object[] { url + "cookie" });
+            Assert.Equal("\"yes\"", Call("HTTP_Cookie_get", new object[] { "http://127.0.0.1", "served" }));
+            Assert.Contains("\"Name\":\"served\"", Call("HTTP_Cookies_get", new object[] { ".127.0.0.1" }));
+            Assert.Equal("null", Call("HTTP_get", new object[] { url + "missing" }));
 
-                Call("HTTP_get", new object[] { url + "cookie" });
-                Assert.Equal("\"yes\"", Call("HTTP_Cookie_get", new object[] { "http://127.0.0.1", "served" }));
-                Assert.Contains("\"Name\":\"served\"", Call("HTTP_Cookies_get", new object[] { ".127.0.0.1" }));
-                Assert.Equal("null", Call("HTTP_get", new object[] { url + "missing" }));
-
-                Call("HTTP_get", new object[] { url + "g", "function (reply){ got(reply); }" });
-                Assert.True(renderer.Evaluated("}(\"GET /g h1"));
-            }
-            finally
-            {
-                server.Stop();
-            }
+            Call("HTTP_get", new object[] { url + "g", "function (reply){ got(reply); }" });
+            Assert.True(Phone.Printed(mark, "}(\"GET /g h1"));
         }
 
         [Fact]
