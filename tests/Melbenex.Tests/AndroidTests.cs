@@ -6,6 +6,7 @@ using SixLabors.ImageSharp.PixelFormats;
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xunit;
 
@@ -19,20 +20,20 @@ namespace Melbenex.Tests
         string Call(string path, params object[] arguments) => jsi.Invoke(path, JsonConvert.SerializeObject(arguments));
 
         [Fact]
-        public void App_starts_navigates_and_answers_a_page_prompt()
+        public async Task App_starts_navigates_and_answers_a_page_prompt()
         {
             Assert.Contains("[navigate] https://start.example/", Host.Output);
             Assert.Contains("[dialog] Connection Error: Please, retry in a few minutes. [Retry] [Exit]", Host.Output);
-            Assert.Equal("\"900150983cd24fb0d6963f7d28e17f72\"", Host.WebView(false).Prompt("Melbenex:Crypt_MD5_hash", "[\"abc\"]").Result);
+            Assert.Equal("\"900150983cd24fb0d6963f7d28e17f72\"", await Host.WebView(false).Prompt("Melbenex:Crypt_MD5_hash", "[\"abc\"]"));
         }
 
         [Fact]
-        public void Other_prompts_open_a_dialog()
+        public async Task Other_prompts_open_a_dialog()
         {
             var answer = Host.WebView(false).Prompt("Your name?", "Ann");
             Assert.True(Phone.Printed(mark, "[dialog] Your name? [Ok] [Cancel]"));
             Host.Tap("Ok");
-            Assert.Equal("Ann", answer.Result);
+            Assert.Equal("Ann", await answer);
         }
 
         [Fact]
@@ -123,7 +124,7 @@ namespace Melbenex.Tests
         }
 
         [Fact]
-        public void Background_job_shows_its_page_and_ends()
+        public async Task Background_job_shows_its_page_and_ends()
         {
             Assert.Contains("[job] scheduled #1 Melbenex.Droid.MelbenexJob every 10800000 ms", Host.Output);
             Host.RunJobs();
@@ -135,7 +136,7 @@ namespace Melbenex.Tests
             Call("Base_serviceVisibility", true);
             Assert.True(Phone.Printed(mark, "[window] shown CustomWebView"));
 
-            Host.WebView(true).Prompt("Melbenex:Platform_Droid_jobComplete", "").Wait();
+            await Host.WebView(true).Prompt("Melbenex:Platform_Droid_jobComplete", "");
             Assert.True(Phone.Printed(mark, "[window] removed CustomWebView"));
             Assert.True(Phone.Printed(mark, "[job] finished #1"));
             Assert.Null(HelperPlatform.Job);
