@@ -28,17 +28,18 @@ namespace Android.Gms.Ads
 
         public override string ToString() => "Code: " + Code + ", Message: " + Message;
 
-        /// <summary> What an ad request gets for a unit id: an error for an empty one </summary>
-        internal static LoadAdError For(string unitId, string format)
+        /// <summary> An ad request: it fails for an empty unit id and loads for any other </summary>
+        internal static void Request(string unitId, string format, System.Action loaded, System.Action<LoadAdError> failed) => Host.Post(() =>
         {
             if (string.IsNullOrEmpty(unitId))
             {
                 Host.Print("ad", format + " failed: no unit id");
-                return new LoadAdError(1, "Invalid request: no ad unit id");
+                failed(new LoadAdError(1, "Invalid request: no ad unit id"));
+                return;
             }
             Host.Print("ad", format + " loaded " + unitId);
-            return null;
-        }
+            loaded();
+        });
     }
 
     public class AdSize : Java.Lang.Object
@@ -72,14 +73,8 @@ namespace Android.Gms.Ads
         public AdSize AdSize { get; set; }
         public AdListener AdListener { get; set; }
 
-        public void LoadAd(AdRequest request) => Host.Post(() =>
-        {
-            var error = LoadAdError.For(AdUnitId, "banner " + AdSize?.Width + "x" + AdSize?.Height);
-            if (error == null)
-                AdListener?.OnAdLoaded();
-            else
-                AdListener?.OnAdFailedToLoad(error);
-        });
+        public void LoadAd(AdRequest request)
+            => LoadAdError.Request(AdUnitId, "banner " + AdSize?.Width + "x" + AdSize?.Height, () => AdListener?.OnAdLoaded(), error => AdListener?.OnAdFailedToLoad(error));
     }
 
     public class FullScreenContentCallback : Java.Lang.Object
@@ -158,14 +153,8 @@ namespace Android.Gms.Ads.Interstitial
 
         public void Show(Activity activity) => Present(activity, null);
 
-        public static void Load(Context context, string unitId, AdRequest request, InterstitialAdLoadCallback callback) => Host.Post(() =>
-        {
-            var error = LoadAdError.For(unitId, "interstitial");
-            if (error == null)
-                callback.OnAdLoaded(new InterstitialAd(unitId));
-            else
-                callback.OnAdFailedToLoad(error);
-        });
+        public static void Load(Context context, string unitId, AdRequest request, InterstitialAdLoadCallback callback)
+            => LoadAdError.Request(unitId, "interstitial", () => callback.OnAdLoaded(new InterstitialAd(unitId)), callback.OnAdFailedToLoad);
     }
 }
 
@@ -183,14 +172,8 @@ namespace Android.Gms.Ads.Rewarded
 
         public void Show(Activity activity, IOnUserEarnedRewardListener listener) => Present(activity, listener);
 
-        public static void Load(Context context, string unitId, AdRequest request, RewardedAdLoadCallback callback) => Host.Post(() =>
-        {
-            var error = LoadAdError.For(unitId, "rewarded");
-            if (error == null)
-                Jni.Call(callback, "onAdLoaded", new RewardedAd(unitId));
-            else
-                callback.OnAdFailedToLoad(error);
-        });
+        public static void Load(Context context, string unitId, AdRequest request, RewardedAdLoadCallback callback)
+            => LoadAdError.Request(unitId, "rewarded", () => Jni.Call(callback, "onAdLoaded", new RewardedAd(unitId)), callback.OnAdFailedToLoad);
     }
 }
 
@@ -207,14 +190,8 @@ namespace Android.Gms.Ads.RewardedInterstitial
 
         public void Show(Activity activity, IOnUserEarnedRewardListener listener) => Present(activity, listener);
 
-        public static void Load(Context context, string unitId, AdRequest request, RewardedInterstitialAdLoadCallback callback) => Host.Post(() =>
-        {
-            var error = LoadAdError.For(unitId, "rewarded interstitial");
-            if (error == null)
-                Jni.Call(callback, "onAdLoaded", new RewardedInterstitialAd(unitId));
-            else
-                callback.OnAdFailedToLoad(error);
-        });
+        public static void Load(Context context, string unitId, AdRequest request, RewardedInterstitialAdLoadCallback callback)
+            => LoadAdError.Request(unitId, "rewarded interstitial", () => Jni.Call(callback, "onAdLoaded", new RewardedInterstitialAd(unitId)), callback.OnAdFailedToLoad);
     }
 }
 

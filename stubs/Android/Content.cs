@@ -248,7 +248,7 @@ namespace Android.Content.PM
             => Host.Granted.Contains(permission) ? Permission.Granted : Permission.Denied;
 
         public Intent GetLaunchIntentForPackage(string packageName)
-            => new Intent(Application.Context, Host.App.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true));
+            => new Intent(Application.Context, Host.Launcher);
     }
 
     public class ShortcutInfo : Java.Lang.Object

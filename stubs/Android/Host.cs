@@ -105,10 +105,13 @@ namespace Android
             Print("install", PackageName);
         }
 
+        /// <summary> The app's launcher activity </summary>
+        public static Type Launcher => App.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+
         /// <summary> Starts the launcher activity, as tapping the app's icon does </summary>
         public static Activity Launch()
         {
-            var type = App.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+            var type = Launcher;
             return Run(() =>
             {
                 Activity = (Activity)Activator.CreateInstance(type);
