@@ -119,22 +119,22 @@ namespace Melbenex
             if (!Modules.ContainsKey(moduleName))
                 throw new MissingMethodException("No module named " + moduleName);
 
-            var signatures = new List<string>();
+            var tried = new List<MethodInfo>();
             foreach (JSIModule module in Modules[moduleName])
                 foreach (MethodInfo method in module.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static))
                 {
                     if (method.Name != methodName)
                         continue;
 
-                    var parameters = method.GetParameters();
-                    signatures.Add(module.GetType().FullName + "." + methodName + "(" + ParametersInfoAsLine(parameters) + ")");
-
-                    var values = Arguments(parameters, arguments ?? new object[0], fromJSON);
+                    tried.Add(method);
+                    var values = Arguments(method.GetParameters(), arguments ?? new object[0], fromJSON);
                     if (values != null)
                         return method.Invoke(method.IsStatic ? null : module, values);
                 }
 
-            throw new MissingMethodException("No " + moduleName + "_" + methodName + " takes these arguments. Signatures: " + (signatures.Count == 0 ? "none" : string.Join("; ", signatures)));
+            // The signatures are written out only for the error, not for every call.
+            var signatures = tried.Select(method => method.DeclaringType.FullName + "." + methodName + "(" + ParametersInfoAsLine(method.GetParameters()) + ")");
+            throw new MissingMethodException("No " + moduleName + "_" + methodName + " takes these arguments. Signatures: " + (tried.Count == 0 ? "none" : string.Join("; ", signatures)));
         }
 
         /// <summary> The values for the parameters, or null when the arguments don't fit them </summary>
