@@ -2,6 +2,7 @@
 // line of standard input into a prompt from the page or an action of the device's user.
 using Android;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
@@ -38,7 +39,8 @@ while ((line = Console.ReadLine()) != null)
                 Host.RunJobs();
                 break;
             case "!service":
-                Prompt(Host.WebView(true) ?? throw new InvalidOperationException("No service page is running"), rest);
+                var call = rest.Split(' ', 2);
+                Prompt(Host.WebView(true) ?? throw new InvalidOperationException("No service page is running"), "Melbenex:" + call[0], call.Length > 1 ? call[1] : "");
                 break;
             case "!battery":
                 Battery.Set(double.Parse(values[0]) / 100, bool.Parse(values[1]) ? BatteryState.Charging : BatteryState.Discharging, Enum.Parse<BatteryPowerSource>(values[2], true));
@@ -49,8 +51,14 @@ while ((line = Console.ReadLine()) != null)
             case "!shake":
                 Accelerometer.Shake();
                 break;
+            case "!location":
+                Android.Locations.LocationManager.LastKnown = new Android.Locations.Location { Latitude = double.Parse(values[0], CultureInfo.InvariantCulture), Longitude = double.Parse(values[1], CultureInfo.InvariantCulture) };
+                break;
+            case "!prompt":
+                Prompt(Host.WebView(false), rest, "");
+                break;
             default:
-                Prompt(Host.WebView(false), line.Trim());
+                Prompt(Host.WebView(false), "Melbenex:" + words[0], rest);
                 break;
         }
     }
@@ -63,10 +71,9 @@ while ((line = Console.ReadLine()) != null)
 
 Host.Idle(30000);
 
-/// <summary> The page calls prompt("Melbenex:Module_method", "[json]"); the answer is printed when it comes </summary>
-static void Prompt(Android.Webkit.WebView page, string call)
+/// <summary> The page calls prompt(message, defaultValue); the answer is printed when it comes </summary>
+static void Prompt(Android.Webkit.WebView page, string message, string defaultValue)
 {
-    var words = call.Split(' ', 2);
-    Task<string> answer = page.Prompt("Melbenex:" + words[0], words.Length > 1 ? words[1] : "");
+    Task<string> answer = page.Prompt(message, defaultValue);
     answer.ContinueWith(done => Host.Print("answer", done.Result ?? "null"), TaskContinuationOptions.ExecuteSynchronously);
 }

@@ -116,7 +116,7 @@ namespace Melbenex
     }
     public double Time_milistamp()
     {
-      return double.Parse((DateTime.Now - new DateTime(1970, 1, 1)).TotalSeconds.ToString() + DateTimeOffset.Now.Millisecond.ToString().PadRight(3, '0'));
+      return double.Parse(((int) (DateTime.Now - new DateTime(1970, 1, 1)).TotalSeconds).ToString() + DateTimeOffset.Now.Millisecond.ToString().PadLeft(3, '0'));
     }
     public int Time_stampUTC(bool milis = false)
     {
@@ -124,7 +124,7 @@ namespace Melbenex
     }
     public double Time_milistampUTC()
     {
-      return double.Parse(DateTime.UtcNow.Subtract(new DateTime(1970,1,1)).TotalSeconds.ToString() + DateTimeOffset.Now.Millisecond.ToString().PadRight(3, '0'));
+      return double.Parse(((int) DateTime.UtcNow.Subtract(new DateTime(1970,1,1)).TotalSeconds).ToString() + DateTimeOffset.Now.Millisecond.ToString().PadLeft(3, '0'));
     }
 
     public int Time_zoneOffset()

@@ -145,8 +145,8 @@ namespace Melbenex
             foreach (var cookie in Cookies_get(domain, clientId))
             {
                 // Both schemes are unset so that secure-only cookies are expired as well.
-                Cookie_unset("http://" + cookie.Domain, cookie.Name, clientId);
-                Cookie_unset("https://" + cookie.Domain, cookie.Name, clientId);
+                Cookie_unset("http://" + cookie.Domain + cookie.Path, cookie.Name, clientId);
+                Cookie_unset("https://" + cookie.Domain + cookie.Path, cookie.Name, clientId);
             }
         }
     }

@@ -43,6 +43,8 @@ namespace Melbenex.Tests
             Assert.Matches("^\"[0-9a-f]{32}\"$", Call("Enviorement_aid"));
             Assert.Contains("\"sdk\":33", Call("Enviorement_System_info"));
             Assert.Equal("[]", Call("Disk_Drives_list"));
+            Android.Locations.LocationManager.LastKnown = new Android.Locations.Location { Latitude = 38.7223, Longitude = -9.1393 };
+            Assert.Equal("\"38.7223;-9.1393\"", Call("Enviorement_GPS_lastKnown"));
 
             var picture = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
             using (var image = new Image<Rgba32>(2, 2))

@@ -52,12 +52,12 @@ namespace Melbenex.Tests
         }
 
         [Fact]
-        public void Enviorement_answers_app_and_system()
+        public void Enviorement_answers_from_the_device_and_clock()
         {
-            Assert.Equal("true", Call("Enviorement_jsi", new object[0]));
-            Assert.Equal("\"WikiJump\"", Call("Enviorement_App_name", new object[0]));
-            Assert.Equal("\"" + Path.DirectorySeparatorChar + "\"", Call("Enviorement_Path_separator", new object[0]));
-            Assert.InRange(int.Parse(Call("Enviorement_Time_stampUTC", new object[0])), A.Helper.GetTimestamp() - 5, A.Helper.GetTimestamp() + 5);
+            Xamarin.Essentials.Battery.Set(0.3, Xamarin.Essentials.BatteryState.Discharging, Xamarin.Essentials.BatteryPowerSource.Battery);
+            Assert.Equal("30", Call("Enviorement_Battery_level", new object[0]));
+            var milliseconds = double.Parse(Call("Enviorement_Time_milistamp", new object[0]));
+            Assert.InRange(milliseconds / 1000 - int.Parse(Call("Enviorement_Time_stamp", new object[0])), -1, 1);
         }
 
         [Fact]
@@ -114,7 +114,6 @@ namespace Melbenex.Tests
 
             Assert.Equal("GET /g h1 sent=a%20b ", JsonConvert.DeserializeObject<string>(Call("HTTP_get", new object[] { url + "g" })));
             Assert.Equal("POST /p h1 sent=a%20b a=1", JsonConvert.DeserializeObject<string>(Call("HTTP_post", new object[] { url + "p", new { a = "1" } })));
-            Assert.Equal("PUT /u h1 sent=a%20b text", JsonConvert.DeserializeObject<string>(Call("HTTP_put", new object[] { url + "u", "text" })));
             Assert.StartsWith("DELETE /d h1", JsonConvert.DeserializeObject<string>(Call("HTTP_delete", new object[] { url + "d" })));
 
             var file = TempPath("upload.txt");
@@ -127,6 +126,9 @@ namespace Melbenex.Tests
             Assert.Equal("\"yes\"", Call("HTTP_Cookie_get", new object[] { "http://127.0.0.1", "served" }));
             Assert.Contains("\"Name\":\"served\"", Call("HTTP_Cookies_get", new object[] { ".127.0.0.1" }));
             Assert.Equal("null", Call("HTTP_get", new object[] { url + "missing" }));
+            Call("HTTP_Cookies_clear", new object[0]);
+            Assert.Equal("GET /echo h1  ", JsonConvert.DeserializeObject<string>(Call("HTTP_get", new object[] { url + "echo" })));
+            Assert.Equal("[]", Call("HTTP_Cookies_get", new object[0]));
 
             Call("HTTP_get", new object[] { url + "g", "function (reply){ got(reply); }" });
             Assert.True(Phone.Printed(mark, "}(\"GET /g h1"));

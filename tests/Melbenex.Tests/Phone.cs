@@ -75,7 +75,10 @@ namespace Melbenex.Tests
                     var request = context.Request;
                     var reply = request.HttpMethod + " " + request.Url.AbsolutePath + " " + request.Headers["X-Test"] + " " + request.Headers["Cookie"] + " " + new StreamReader(request.InputStream).ReadToEnd();
                     if (request.Url.AbsolutePath == "/cookie")
+                    {
                         context.Response.AppendHeader("Set-Cookie", "served=yes; Path=/");
+                        context.Response.AppendHeader("Set-Cookie", "deep=1; Path=/echo");
+                    }
                     if (request.Url.AbsolutePath == "/missing")
                         context.Response.StatusCode = 404;
                     using (var writer = new StreamWriter(context.Response.OutputStream))
