@@ -1,8 +1,10 @@
+using Android.App;
 using Android.App.Job;
 
 namespace Melbenex.Droid
 {
     /// <summary> The periodic job: a service web view opens the job's "Url" until the page ends the job </summary>
+    [Service(Permission = "android.permission.BIND_JOB_SERVICE")]
     public class MelbenexJob : JobService
     {
         JobParameters parameters;

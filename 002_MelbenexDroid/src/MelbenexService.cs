@@ -5,6 +5,7 @@ using Android.OS;
 namespace Melbenex.Droid
 {
     /// <summary> Shows or hides a service web view of the app's service Uri while no job runs </summary>
+    [Service]
     public class MelbenexService : Android.App.Service
     {
         ServiceWindow window;

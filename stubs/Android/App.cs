@@ -6,6 +6,7 @@ using Android.OS;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 
 namespace Android.App
@@ -22,6 +23,13 @@ namespace Android.App
         public string Label { get; set; }
         public string Icon { get; set; }
         public bool MainLauncher { get; set; }
+    }
+
+    /// <summary> Declares a service: only a declared service runs </summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public class ServiceAttribute : Attribute
+    {
+        public string Permission { get; set; }
     }
 
     public class Activity : Context
@@ -294,13 +302,18 @@ namespace Android.App.Job
         public PersistableBundle Extras { get; }
     }
 
-    /// <summary> Keeps the scheduled jobs for the host to run; an id scheduled again replaces its job </summary>
+    /// <summary>
+    /// Keeps the scheduled jobs for the host to run; an id scheduled again replaces its job. A job's
+    /// service must be declared requiring android.permission.BIND_JOB_SERVICE.
+    /// </summary>
     public class JobScheduler : Java.Lang.Object
     {
         public static readonly Dictionary<int, JobInfo> Jobs = new Dictionary<int, JobInfo>();
 
         public int Schedule(JobInfo job)
         {
+            if (job.Service.GetCustomAttribute<ServiceAttribute>()?.Permission != "android.permission.BIND_JOB_SERVICE")
+                throw new ArgumentException("Scheduled service " + job.Service.FullName + " does not require android.permission.BIND_JOB_SERVICE permission");
             lock (Jobs)
                 Jobs[job.Id] = job;
             Host.Print("job", "scheduled #" + job.Id + " " + job.Service.FullName + " every " + job.IntervalMillis + " ms");

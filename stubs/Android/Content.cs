@@ -46,9 +46,14 @@ namespace Android.Content
 
         public Java.Lang.Object GetSystemService(string name) => services[name];
 
-        /// <summary> Starts the service the intent names (once), and hands it the intent </summary>
+        /// <summary> Starts the service the intent names (once), and hands it the intent; an undeclared one is not found </summary>
         public ComponentName StartService(Intent intent)
         {
+            if (intent.Component.GetCustomAttribute<ServiceAttribute>() == null)
+            {
+                Host.Print("service", "not found " + intent.Component.FullName);
+                return null;
+            }
             Host.Post(() => Service.Start(intent));
             return new ComponentName(this, Java.Lang.Class.FromType(intent.Component));
         }
@@ -155,7 +160,7 @@ namespace Android.Content
         public void Clear() => Values.Clear();
     }
 
-    /// <summary> The media store: each insert is a file under the device's shared storage </summary>
+    /// <summary> The media store: each insert is a file under the device's shared storage, written unbuffered </summary>
     public class ContentResolver : Java.Lang.Object
     {
         static readonly Dictionary<string, string> items = new Dictionary<string, string>();
@@ -178,7 +183,7 @@ namespace Android.Content
         public Stream OpenOutputStream(Android.Net.Uri uri)
         {
             lock (items)
-                return File.Create(items[uri.ToString()]);
+                return new FileStream(items[uri.ToString()], FileMode.Create, FileAccess.Write, FileShare.ReadWrite, 0);
         }
 
         public int Update(Android.Net.Uri uri, ContentValues values, string where)

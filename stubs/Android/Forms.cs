@@ -1,7 +1,8 @@
 // Stand-in for Xamarin.Forms.Platform.Android: Forms.Init gives Forms the device (the main looper
 // as its main thread) and registers the exported renderers and dependencies; the activity renders
 // the application's page (a renderer for each element whose type has one, also for elements
-// added later), shows its alerts as Android dialogs and hands back, pause and resume to the app.
+// added later), lays it out to the screen, shows its alerts as Android dialogs and hands back,
+// pause and resume to the app.
 using Android.Content;
 using Android.OS;
 using System;
@@ -123,6 +124,7 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var element in page.Descendants())
                 Render(element);
             Render(page);
+            page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
             page.SendAppearing();
             application.SendStart();
         }

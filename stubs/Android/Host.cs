@@ -23,6 +23,10 @@ namespace Android
 
         public static readonly List<string> Output = new List<string>();
         public static readonly HashSet<string> Declared = new HashSet<string>(), Granted = new HashSet<string>();
+
+        /// <summary> Permissions granted only through a request (dangerous), or from the system settings (the overlay) </summary>
+        static readonly string[] requested = { "android.permission.ACCESS_COARSE_LOCATION", "android.permission.ACCESS_FINE_LOCATION",
+            "android.permission.CAMERA", "android.permission.POST_NOTIFICATIONS", "android.permission.SYSTEM_ALERT_WINDOW" };
         public static string PackageName, Storage;
         public static int VersionCode;
         public static Assembly App;
@@ -89,7 +93,7 @@ namespace Android
             Console.WriteLine(line);
         }
 
-        /// <summary> Installs the app: its manifest gives the package, version and permissions </summary>
+        /// <summary> Installs the app: its manifest gives the package, version and permissions; the normal ones are granted </summary>
         public static void Install(string manifestPath, Assembly app)
         {
             XNamespace android = "http://schemas.android.com/apk/res/android";
@@ -98,6 +102,8 @@ namespace Android
             VersionCode = (int?)manifest.Attribute(android + "versionCode") ?? 1;
             foreach (var permission in manifest.Elements("uses-permission"))
                 Declared.Add((string)permission.Attribute(android + "name"));
+            Granted.UnionWith(Declared.Except(requested));
+            Xamarin.Essentials.Flashlight.CameraGranted = () => Granted.Contains("android.permission.CAMERA");
             App = app;
             Storage = Path.Combine(Path.GetTempPath(), "android-" + PackageName);
             Directory.CreateDirectory(Storage);

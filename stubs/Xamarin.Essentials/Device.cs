@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Essentials (the device): only the members the project calls. The state is
 // held here and set by the host; a change raises the package's events. What the device would
-// show or do (share sheet, launcher, vibration) is printed.
+// show or do (share sheet, launcher, vibration, flashlight) is printed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -76,18 +76,29 @@ namespace Xamarin.Essentials
 
         public static void Stop() => IsMonitoring = false;
 
-        /// <summary> The host reports a reading of the sensor. </summary>
+        /// <summary> The host reports a reading of the sensor; it is heard only while monitored. </summary>
         public static void Report(float x, float y, float z)
-            => ReadingChanged?.Invoke(null, new AccelerometerChangedEventArgs(new AccelerometerData(x, y, z)));
+        {
+            if (IsMonitoring)
+                ReadingChanged?.Invoke(null, new AccelerometerChangedEventArgs(new AccelerometerData(x, y, z)));
+        }
 
-        /// <summary> The host shakes the device. </summary>
-        public static void Shake() => ShakeDetected?.Invoke(null, EventArgs.Empty);
+        /// <summary> The host shakes the device; it is detected only while monitored. </summary>
+        public static void Shake()
+        {
+            if (IsMonitoring)
+                ShakeDetected?.Invoke(null, EventArgs.Empty);
+        }
     }
 
     public static class Launcher
     {
+        /// <summary> Throws for a blank address and for one that is not a URI. </summary>
         public static Task<bool> TryOpenAsync(string uri)
         {
+            if (string.IsNullOrWhiteSpace(uri))
+                throw new ArgumentNullException(nameof(uri));
+            new Uri(uri);
             Console.WriteLine("[launcher] open " + uri);
             return Task.FromResult(true);
         }
@@ -98,7 +109,8 @@ namespace Xamarin.Essentials
         public static string Name { get; set; } = Environment.MachineName;
         public static string Manufacturer { get; set; } = "";
         public static string Model { get; set; } = "";
-        public static string VersionString { get; set; } = Environment.OSVersion.Version.ToString();
+        /// <summary> The Android release the device runs. </summary>
+        public static string VersionString { get; set; } = "13";
     }
 
     public enum DisplayRotation { Unknown, Rotation0, Rotation90, Rotation180, Rotation270 }
@@ -210,19 +222,26 @@ namespace Xamarin.Essentials
         public static void Cancel() => Console.WriteLine("[vibration] off");
     }
 
+    public class PermissionException : UnauthorizedAccessException
+    {
+        public PermissionException(string message) : base(message) { }
+    }
+
+    /// <summary> The flashlight needs the camera permission, which the host tells of. </summary>
     public static class Flashlight
     {
-        public static bool IsOn { get; private set; }
+        /// <summary> Set by the host: whether the app holds the camera permission. </summary>
+        public static Func<bool> CameraGranted { get; set; } = () => false;
 
-        public static Task TurnOnAsync()
-        {
-            IsOn = true;
-            return Task.CompletedTask;
-        }
+        public static Task TurnOnAsync() => Turn("on");
 
-        public static Task TurnOffAsync()
+        public static Task TurnOffAsync() => Turn("off");
+
+        static Task Turn(string state)
         {
-            IsOn = false;
+            if (!CameraGranted())
+                return Task.FromException(new PermissionException("Camera permission was not granted"));
+            Console.WriteLine("[flashlight] " + state);
             return Task.CompletedTask;
         }
     }

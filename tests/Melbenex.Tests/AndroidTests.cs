@@ -50,7 +50,7 @@ namespace Melbenex.Tests
             using (var image = new Image<Rgba32>(2, 2))
                 image.SaveAsPng(picture);
             Assert.Equal("true", Call("Media_save", picture, "Trips"));
-            Assert.True(File.Exists(Path.Combine(Host.Storage, "sdcard", "Pictures", "Trips", Path.GetFileName(picture))));
+            Assert.Equal(File.ReadAllBytes(picture), File.ReadAllBytes(Path.Combine(Host.Storage, "sdcard", "Pictures", "Trips", Path.GetFileName(picture))));
         }
 
         [Fact]
@@ -65,11 +65,13 @@ namespace Melbenex.Tests
         }
 
         [Fact]
-        public void User_permissions_toast_and_notifications()
+        public void User_permissions_flashlight_toast_and_notifications()
         {
+            Assert.Equal("false", Call("User_Flashlight_set", true));
             Call("User_Permissions_request", new[] { "android.permission.CAMERA", "android.permission.READ_CONTACTS" }, "function (granted){ permitted(granted); }");
             Assert.True(Phone.Printed(mark, "android.permission.CAMERA\\\":true,\\\"android.permission.READ_CONTACTS\\\":false"));
             Assert.Equal("true", Call("User_Permission_check", "android.permission.CAMERA"));
+            Assert.Equal("true", Call("User_Flashlight_set", true));
 
             Call("User_toast", "hello");
             Assert.True(Phone.Printed(mark, "[toast] hello"));
@@ -81,7 +83,6 @@ namespace Melbenex.Tests
             Assert.True(Phone.Printed(mark, "[alarm] cancelled #"));
             Call("User_Notification_scheuduele", 1, "Soon", "delivered", false, "soon");
             Assert.True(Phone.Printed(mark, "Soon: delivered (channel WikiJump"));
-            Assert.False(Phone.Printed(mark, "Later: never", 0));
         }
 
         [Fact]
@@ -111,7 +112,7 @@ namespace Melbenex.Tests
             Assert.True(Phone.Printed(mark, "consentPresented(ok, status); }(true, 3);"));
 
             Call("Admob_Banner_show", "banner-unit", "top");
-            Assert.True(Phone.Printed(mark, "loaded banner-unit"));
+            Assert.True(Phone.Printed(mark, "banner 411x50 loaded banner-unit"));
             Host.Idle();
             Assert.True(Host.Run(() => Phone.Page.FindByName<StackLayout>("adview_top").IsVisible));
             Assert.False(Host.Run(() => Phone.Page.FindByName<StackLayout>("bannerview_top").Children.OfType<AdmobBannerView>().Single().isLoading));

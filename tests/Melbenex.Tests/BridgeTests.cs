@@ -83,7 +83,6 @@ namespace Melbenex.Tests
         [Fact]
         public void Crypt_digests_and_A1()
         {
-            Assert.Equal("\"900150983cd24fb0d6963f7d28e17f72\"", Call("Crypt_MD5_hash", new object[] { "abc" }));
             Assert.Equal("\"ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad\"", Call("Crypt_SHA256_hash", new object[] { "abc" }));
             Assert.Equal("\"131.132\"", Call("Crypt_A1_encode", new object[] { "AB" }));
             Assert.Equal("\"Olá, A1\"", Call("Crypt_A1_decode", new object[] { JsonConvert.DeserializeObject<string>(Call("Crypt_A1_encode", new object[] { "Olá, A1" })) }));

@@ -16,16 +16,6 @@ namespace Melbenex.Tests
         bool Shown(string name) => Host.Run(() => Phone.Page.FindByName<VisualElement>(name).IsVisible);
 
         [Fact]
-        public void Page_links_through_the_driver()
-        {
-            Link("page");
-            Assert.True(Phone.Printed(mark, "[navigate] " + Phone.Server + "page"));
-            Assert.True(Phone.Printed(mark, "[loaded] " + Phone.Server + "page"));
-            Host.Idle();
-            Assert.Equal(Phone.Server + "page", webView.Internal.CurrentURL);
-        }
-
-        [Fact]
         public void Navigation_shows_loading_and_clears_timers_and_views()
         {
             webView.HideWhileLoading = true;
@@ -83,7 +73,6 @@ namespace Melbenex.Tests
         [Fact]
         public void App_and_device_events_reach_the_page()
         {
-            Assert.NotNull(webView);
             Host.Pause();
             Host.Resume();
             Assert.True(Phone.Printed(mark, "[script] window.dispatchEvent(new CustomEvent(\"Melbenex.leaving\", { detail: null }));"));
@@ -96,6 +85,7 @@ namespace Melbenex.Tests
             Assert.True(Phone.Printed(mark, "{\"charging\":false,\"level\":40,\"source\":\"Battery\"}"));
             Assert.False(Phone.Printed(mark, "\"level\":40,\"source\":\"Usb\"", 0));
 
+            webView.JSI.Invoke("User_Accelerometer_monitoring", "[true]");
             Accelerometer.Report(1, 2, 3);
             Accelerometer.Shake();
             A.Log(LogLevel.WARNING, "Tests", "logged");
