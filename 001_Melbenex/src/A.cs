@@ -47,11 +47,7 @@ namespace Melbenex
         /// <summary> Writes the entry out and hands it to every Helper.OnLog listener </summary>
         public static void Log(string origin, int level, string source, string text, object[] data)
         {
-            string json;
-            try { json = data == null ? "" : " " + JsonConvert.SerializeObject(data); }
-            catch { json = " (data not serializable)"; }
-
-            Console.WriteLine("[" + origin + "] " + (LogLevel)level + " " + source + ": " + text + json);
+            Console.WriteLine("[" + origin + "] " + (LogLevel)level + " " + source + ": " + text + (data == null ? "" : " " + JsonConvert.SerializeObject(data)));
 
             Helper.Log(origin, (LogLevel)level, source, text, data);
         }

@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 
 namespace Melbenex
 {
-    /// <summary> Conduz o navegador: o que o aplicativo pede à página </summary>
+    /// <summary> Drives the browser: what the app asks of the page </summary>
     public class Driver
     {
         readonly WebView webView;
@@ -24,8 +24,8 @@ namespace Melbenex
     }
 
     /// <summary>
-    /// Recebe os eventos do renderizador e do dispositivo. The page hears of them as
-    /// window events named "Melbenex.&lt;event&gt;", the details in event.detail.
+    /// Receives the renderer's and the device's events. The page hears of them as window events
+    /// named "Melbenex.&lt;event&gt;", the details in event.detail.
     /// </summary>
     public class DriverInternal
     {

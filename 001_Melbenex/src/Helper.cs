@@ -19,23 +19,18 @@ namespace Melbenex
         internal void Log(string origin, LogLevel level, string source, string text, object[] data)
             => OnLog?.Invoke(origin, level, source, text, data);
 
-        /// <summary> Escapes text for a JavaScript string; with quotes, the whole literal </summary>
+        /// <summary> The text as a JavaScript string literal, in double quotes </summary>
         public string EscapeDoubleQuote(string text, bool quotes)
-        {
-            var literal = JsonConvert.SerializeObject(text);
-            return quotes || text == null ? literal : literal.Substring(1, literal.Length - 2);
-        }
+            => JsonConvert.SerializeObject(text);
 
         public void RunOnMainThread(Action action)
             => Xamarin.Forms.Device.BeginInvokeOnMainThread(action);
 
-        /// <summary> A thread that waits for the work; started unless start is false </summary>
-        public Thread RunOnThread(Func<Task> work, bool start = true)
+        /// <summary> A thread, not yet started, that waits for the work </summary>
+        public Thread RunOnThread(Func<Task> work, bool start)
         {
             var thread = new Thread(() => work().GetAwaiter().GetResult());
             thread.IsBackground = true;
-            if (start)
-                thread.Start();
             return thread;
         }
 
@@ -56,13 +51,13 @@ namespace Melbenex
         public dynamic RunOnAwaitedTask<T>(Func<Task<T>> work)
             => Task.Run(work).GetAwaiter().GetResult();
 
-        public string ResizeImageToBase64(string file, int quality = -1, int widthOrMax = -1, int height = -1)
+        public string ResizeImageToBase64(string file, int quality, int widthOrMax, int height)
         {
             using (var image = Image.Load(file, out IImageFormat format))
                 return "data:" + (quality == -1 ? format : JpegFormat.Instance).DefaultMimeType + ";base64," + Convert.ToBase64String(Resize(image, format, quality, widthOrMax, height));
         }
 
-        public byte[] ResizeImageToBytes(string file, int quality = -1, int widthOrMax = -1, int height = -1)
+        public byte[] ResizeImageToBytes(string file, int quality, int widthOrMax, int height)
         {
             using (var image = Image.Load(file, out IImageFormat format))
                 return Resize(image, format, quality, widthOrMax, height);

@@ -132,7 +132,7 @@ namespace Melbenex
                         return method.Invoke(method.IsStatic ? null : module, values);
                 }
 
-            // The signatures are written out only for the error, not for every call.
+            // No method fits: the error lists the signatures of those of that name.
             var signatures = tried.Select(method => method.DeclaringType.FullName + "." + methodName + "(" + ParametersInfoAsLine(method.GetParameters()) + ")");
             throw new MissingMethodException("No " + moduleName + "_" + methodName + " takes these arguments. Signatures: " + (tried.Count == 0 ? "none" : string.Join("; ", signatures)));
         }

@@ -17,7 +17,7 @@ namespace Melbenex
             if (domain.StartsWith("."))
                 domain = domain.Substring(1);
 
-            var cookie = new Cookie(name, Uri.EscapeDataString(value ?? ""), path ?? "/") { Secure = secure };
+            var cookie = new Cookie(name, Uri.EscapeDataString(value), path ?? "/") { Secure = secure };
             if (expires != null)
                 cookie.Expires = expires is DateTime date ? date : DateTimeOffset.FromUnixTimeSeconds(Convert.ToInt64(expires)).UtcDateTime;
 

@@ -14,7 +14,7 @@ namespace Melbenex
         /// <summary> The Uri of the application's service, kept once read; null when there is none </summary>
         public static string GetUri()
         {
-            if (uri == null && Application.Current != null && Application.Current.Resources.TryGetValue("MelbenexService", out object service))
+            if (uri == null && Application.Current.Resources.TryGetValue("MelbenexService", out object service))
                 uri = ((Service)service).Uri;
             return uri;
         }

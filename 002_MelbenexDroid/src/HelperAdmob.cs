@@ -8,7 +8,7 @@ namespace Melbenex.Droid
 		/// </summary>
 		public static string DebugUnitId (int format, string unitId)
 		{
-			if (!A.IsDebug || unitId == null) {
+			if (!A.IsDebug) {
 				return unitId;
 			}
 			switch (format) {

@@ -79,15 +79,10 @@ namespace Android.Gms.Ads
 
     public class FullScreenContentCallback : Java.Lang.Object
     {
-        public virtual void OnAdShowedFullScreenContent() { }
         public virtual void OnAdDismissedFullScreenContent() { }
     }
 
-    public interface IRewardItem
-    {
-        int Amount { get; }
-        string Type { get; }
-    }
+    public interface IRewardItem { }
 
     public interface IOnUserEarnedRewardListener
     {
@@ -103,11 +98,7 @@ namespace Android.Gms.Ads
     /// <summary> A full-screen ad: shown, watched to the end (with its reward), then closed </summary>
     public abstract class FullScreenAd : Java.Lang.Object
     {
-        class Reward : IRewardItem
-        {
-            public int Amount => 1;
-            public string Type => "reward";
-        }
+        class Reward : IRewardItem { }
 
         protected FullScreenAd(string unitId) => AdUnitId = unitId;
 
@@ -120,7 +111,6 @@ namespace Android.Gms.Ads
             var callback = FullScreenContentCallback;
             Host.Post(() =>
             {
-                callback?.OnAdShowedFullScreenContent();
                 listener?.OnUserEarnedReward(new Reward());
                 Host.Print("ad", GetType().Name + " closed");
                 callback?.OnAdDismissedFullScreenContent();

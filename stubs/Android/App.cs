@@ -53,7 +53,7 @@ namespace Android.App
         internal void Resume() => OnResume();
     }
 
-    public enum Importance { Foreground = 100, Visible = 200, Service = 300, Cached = 400 }
+    public enum Importance { Foreground = 100, Visible = 200, Cached = 400 }
 
     public class ActivityManager : Java.Lang.Object
     {
@@ -70,9 +70,9 @@ namespace Android.App
         };
     }
 
-    public enum NotificationImportance { Default = 3, High = 4 }
+    public enum NotificationImportance { High = 4 }
 
-    public enum NotificationVisibility { Private = 0, Public = 1 }
+    public enum NotificationVisibility { Public = 1 }
 
     [Flags]
     public enum NotificationDefaults { Sound = 1, Vibrate = 2 }
@@ -119,7 +119,7 @@ namespace Android.App
         public void Send() => Application.Context.SendBroadcast(Intent);
     }
 
-    public enum AlarmType { RtcWakeup = 0, ElapsedRealtimeWakeup = 2 }
+    public enum AlarmType { ElapsedRealtimeWakeup = 2 }
 
     /// <summary> Alarms fire on timers; one of the same receiver and request code replaces another </summary>
     public class AlarmManager : Java.Lang.Object
@@ -155,7 +155,7 @@ namespace Android.App
     public class AlertDialog : Java.Lang.Object
     {
         string title, message;
-        readonly List<(string text, EventHandler<DialogClickEventArgs> handler, int which)> buttons = new List<(string, EventHandler<DialogClickEventArgs>, int)>();
+        readonly List<(string text, EventHandler<DialogClickEventArgs> handler)> buttons = new List<(string, EventHandler<DialogClickEventArgs>)>();
 
         public void SetCanceledOnTouchOutside(bool cancel) { }
 
@@ -171,7 +171,7 @@ namespace Android.App
             if (button.text == null)
                 throw new ArgumentException("The dialog has no button " + text);
             Host.Print("dialog", "tapped " + text);
-            button.handler?.Invoke(this, new DialogClickEventArgs(button.which));
+            button.handler?.Invoke(this, new DialogClickEventArgs());
         }
 
         public class Builder
@@ -196,13 +196,13 @@ namespace Android.App
 
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler)
             {
-                dialog.buttons.Add((text, handler, -1));
+                dialog.buttons.Add((text, handler));
                 return this;
             }
 
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler)
             {
-                dialog.buttons.Add((text, handler, -2));
+                dialog.buttons.Add((text, handler));
                 return this;
             }
 
@@ -223,12 +223,6 @@ namespace Android.App
         public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId) => StartCommandResult.NotSticky;
         public abstract IBinder OnBind(Intent intent);
 
-        public void StopSelf()
-        {
-            running.Remove(GetType());
-            Host.Print("service", "stopped " + GetType().FullName);
-        }
-
         internal static void Start(Intent intent)
         {
             if (!running.TryGetValue(intent.Component, out var service))
@@ -244,7 +238,7 @@ namespace Android.App
 
 namespace Android.App.Job
 {
-    public enum BackoffPolicy { Linear = 0, Exponential = 1 }
+    public enum BackoffPolicy { Linear = 0 }
 
     public class JobInfo : Java.Lang.Object
     {
@@ -334,10 +328,5 @@ namespace Android.App.Job
 
 namespace Android.Content
 {
-    public class DialogClickEventArgs : EventArgs
-    {
-        public DialogClickEventArgs(int which) => Which = which;
-
-        public int Which { get; }
-    }
+    public class DialogClickEventArgs : EventArgs { }
 }

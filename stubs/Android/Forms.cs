@@ -112,8 +112,6 @@ namespace Xamarin.Forms.Platform.Android
         Application application;
         bool paused;
 
-        public readonly List<IVisualElementRenderer> Renderers = new List<IVisualElementRenderer>();
-
         protected void LoadApplication(Application application)
         {
             this.application = application;
@@ -138,7 +136,6 @@ namespace Xamarin.Forms.Platform.Android
             if (type == null || !typeof(IVisualElementRenderer).IsAssignableFrom(type))
                 return;
             var renderer = (IVisualElementRenderer)Activator.CreateInstance(type, this);
-            Renderers.Add(renderer);
             renderer.SetElement(visual);
         }
 

@@ -63,7 +63,7 @@ namespace Java.IO
 
 namespace Android.Runtime
 {
-    public enum JniHandleOwnership { DoNotTransfer, TransferLocalRef, TransferGlobalRef }
+    public enum JniHandleOwnership { DoNotTransfer }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Interface)]
     public class RegisterAttribute : Attribute

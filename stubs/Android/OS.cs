@@ -10,7 +10,7 @@ using System.Diagnostics;
 
 namespace Android.OS
 {
-    public enum BuildVersionCodes { Lollipop = 21, M = 23, O = 26, P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33 }
+    public enum BuildVersionCodes { Lollipop = 21, M = 23, O = 26, P = 28, Q = 29, S = 31, Tiramisu = 33 }
 
     public static class Build
     {
@@ -184,7 +184,7 @@ namespace Android.Net
 
 namespace Android.Locations
 {
-    public enum Accuracy { Fine = 1, Coarse = 2 }
+    public enum Accuracy { Coarse = 2 }
 
     public class Criteria : Java.Lang.Object
     {
@@ -210,7 +210,7 @@ namespace Android.Locations
 
 namespace Android.Media
 {
-    public enum AudioUsageKind { Alarm = 4, Notification = 5 }
+    public enum AudioUsageKind { Alarm = 4 }
 
     public class AudioAttributes : Java.Lang.Object
     {
@@ -231,9 +231,7 @@ namespace Android.Graphics.Drawables
 {
     public class Icon : Java.Lang.Object
     {
-        public int ResourceId { get; private set; }
-
-        public static Icon CreateWithResource(Context context, int resourceId) => new Icon { ResourceId = resourceId };
+        public static Icon CreateWithResource(Context context, int resourceId) => new Icon();
     }
 }
 
@@ -244,7 +242,7 @@ namespace Android.Text
 
 namespace Android.Views
 {
-    public enum OverScrollMode { Always = 0, IfContentScrolls = 1, Never = 2 }
+    public enum OverScrollMode { Never = 2 }
 
     [Flags]
     public enum WindowManagerFlags { NotFocusable = 0x8, Fullscreen = 0x400 }
@@ -279,13 +277,8 @@ namespace Android.Views
     {
         public WindowManagerLayoutParams() { }
 
-        public WindowManagerLayoutParams(WindowManagerTypes type, WindowManagerFlags flags)
-        {
-            Type = type;
-            Flags = flags;
-        }
+        public WindowManagerLayoutParams(WindowManagerTypes type, WindowManagerFlags flags) => Flags = flags;
 
-        public WindowManagerTypes Type { get; }
         public WindowManagerFlags Flags { get; set; }
     }
 
@@ -323,7 +316,7 @@ namespace Android.Views
 
 namespace Android.Widget
 {
-    public enum ToastLength { Short = 0, Long = 1 }
+    public enum ToastLength { Short = 0 }
 
     public class Toast : Java.Lang.Object
     {

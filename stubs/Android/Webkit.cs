@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 
 namespace Android.Webkit
 {
-    public enum MixedContentHandling { AlwaysAllow = 0, NeverAllow = 1 }
+    public enum MixedContentHandling { AlwaysAllow = 0 }
 
     public class WebSettings : Java.Lang.Object
     {
@@ -34,14 +34,8 @@ namespace Android.Webkit
 
     public class WebResourceResponse : Java.Lang.Object
     {
-        public WebResourceResponse(string mimeType, string encoding, Stream data)
-        {
-            MimeType = mimeType;
-            Data = data;
-        }
+        public WebResourceResponse(string mimeType, string encoding, Stream data) { }
 
-        public string MimeType { get; }
-        public Stream Data { get; }
         public int StatusCode { get; set; } = 200;
     }
 
@@ -100,9 +94,6 @@ namespace Android.Webkit
         public WebSettings Settings { get; } = new WebSettings();
         public string Url { get; private set; }
 
-        /// <summary> The page last loaded, as it was served </summary>
-        public string Content { get; private set; }
-
         public void SetWebViewClient(WebViewClient client) => this.client = client;
         public void SetWebChromeClient(WebChromeClient client) => chrome = client;
 
@@ -115,7 +106,6 @@ namespace Android.Webkit
         public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl)
         {
             Url = baseUrl;
-            Content = data;
             Print("html", baseUrl);
         }
 
@@ -158,15 +148,12 @@ namespace Android.Webkit
             Task.Run(async () =>
             {
                 WebResourceResponse response = client.ShouldInterceptRequest(this, request), failed = null;
-                string content = null, error = null;
+                string error = null;
                 try
                 {
-                    if (response != null)
-                        content = new StreamReader(response.Data).ReadToEnd();
-                    else
+                    if (response == null)
                     {
                         var reply = await http.GetAsync(url);
-                        content = await reply.Content.ReadAsStringAsync();
                         if ((int)reply.StatusCode >= 400)
                             failed = new WebResourceResponse("text/html", "UTF-8", null) { StatusCode = (int)reply.StatusCode };
                     }
@@ -179,7 +166,6 @@ namespace Android.Webkit
                 Host.Post(() =>
                 {
                     Url = url;
-                    Content = content;
                     client.OnPageStarted(this, url, null);
                     if (error != null)
                     {

@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
 {
-    public enum BatteryState { Unknown, Charging, Discharging, Full, NotCharging, NotPresent }
+    public enum BatteryState { Charging = 1, Discharging, Full }
 
     public enum BatteryPowerSource { Unknown, Battery, AC, Usb, Wireless }
 
@@ -113,9 +113,9 @@ namespace Xamarin.Essentials
         public static string VersionString { get; set; } = "13";
     }
 
-    public enum DisplayRotation { Unknown, Rotation0, Rotation90, Rotation180, Rotation270 }
+    public enum DisplayRotation { Rotation0 = 1, Rotation90, Rotation180, Rotation270 }
 
-    public enum DisplayOrientation { Unknown, Portrait, Landscape }
+    public enum DisplayOrientation { Portrait = 1 }
 
     public readonly struct DisplayInfo
     {
@@ -162,9 +162,9 @@ namespace Xamarin.Essentials
         public static Task<Location> GetLastKnownLocationAsync() => Task.FromResult(LastKnown);
     }
 
-    public enum NetworkAccess { Unknown, None, Local, ConstrainedInternet, Internet }
+    public enum NetworkAccess { Local = 2, Internet = 4 }
 
-    public enum ConnectionProfile { Unknown, Bluetooth, Cellular, Ethernet, WiFi }
+    public enum ConnectionProfile { Cellular = 2, Ethernet, WiFi }
 
     /// <summary> Read from this machine's network interfaces. </summary>
     public static class Connectivity
