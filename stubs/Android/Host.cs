@@ -27,6 +27,7 @@ namespace Android
         /// <summary> Permissions granted only through a request (dangerous), or from the system settings (the overlay) </summary>
         static readonly string[] requested = { "android.permission.ACCESS_COARSE_LOCATION", "android.permission.ACCESS_FINE_LOCATION",
             "android.permission.CAMERA", "android.permission.POST_NOTIFICATIONS", "android.permission.SYSTEM_ALERT_WINDOW" };
+
         public static string PackageName, Storage;
         public static int VersionCode;
         public static Assembly App;
