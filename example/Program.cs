@@ -39,8 +39,7 @@ while ((line = Console.ReadLine()) != null)
                 Host.RunJobs();
                 break;
             case "!service":
-                var call = rest.Split(' ', 2);
-                Prompt(Host.WebView(true) ?? throw new InvalidOperationException("No service page is running"), "Melbenex:" + call[0], call.Length > 1 ? call[1] : "");
+                Call(Host.WebView(true) ?? throw new InvalidOperationException("No service page is running"), rest);
                 break;
             case "!battery":
                 Battery.Set(double.Parse(values[0]) / 100, bool.Parse(values[1]) ? BatteryState.Charging : BatteryState.Discharging, Enum.Parse<BatteryPowerSource>(values[2], true));
@@ -58,7 +57,7 @@ while ((line = Console.ReadLine()) != null)
                 Prompt(Host.WebView(false), rest, "");
                 break;
             default:
-                Prompt(Host.WebView(false), "Melbenex:" + words[0], rest);
+                Call(Host.WebView(false), line.Trim());
                 break;
         }
     }
@@ -70,6 +69,13 @@ while ((line = Console.ReadLine()) != null)
 }
 
 Host.Idle(30000);
+
+/// <summary> The page calls prompt("Melbenex:Module_method", "[json]") </summary>
+static void Call(Android.Webkit.WebView page, string call)
+{
+    var words = call.Split(' ', 2);
+    Prompt(page, "Melbenex:" + words[0], words.Length > 1 ? words[1] : "");
+}
 
 /// <summary> The page calls prompt(message, defaultValue); the answer is printed when it comes </summary>
 static void Prompt(Android.Webkit.WebView page, string message, string defaultValue)
