@@ -170,6 +170,7 @@ namespace Android.App
             var button = buttons.FirstOrDefault(b => b.text == text);
             if (button.text == null)
                 throw new ArgumentException("The dialog has no button " + text);
+            Host.Dialog = null;
             Host.Print("dialog", "tapped " + text);
             button.handler?.Invoke(this, new DialogClickEventArgs());
         }

@@ -135,12 +135,7 @@ namespace Android
         public static void Resume() => Run(() => Activity.Resume());
 
         /// <summary> Presses the button of that text on the dialog shown </summary>
-        public static void Tap(string button) => Run(() =>
-        {
-            var dialog = Dialog ?? throw new InvalidOperationException("No dialog is shown");
-            Dialog = null;
-            dialog.Press(button);
-        });
+        public static void Tap(string button) => Run(() => (Dialog ?? throw new InvalidOperationException("No dialog is shown")).Press(button));
 
         /// <summary> The user allows a permission from the system settings </summary>
         public static void Grant(string permission) => Granted.Add(permission);
