@@ -14,16 +14,13 @@ namespace Melbenex
     public class JSIBase : JSIModule
     {
         /// <summary>
-        /// Static, so ids from every JSIBase instance share one table. RegisterThread adds without
-        /// taking the lock, but the worker loops and UnregisterThread take it.
+        /// Static, so ids from every JSIBase instance share one table; it is safe to read and change
+        /// from the worker threads.
         /// </summary>
-        public static IDictionary<int, System.Threading.Thread> threads = new Dictionary<int, System.Threading.Thread>();
+        public static IDictionary<int, System.Threading.Thread> threads = new System.Collections.Concurrent.ConcurrentDictionary<int, System.Threading.Thread>();
         private System.Random random;
-        /// <summary>
-        /// Per-instance counter, so two instances can hand out the same id into the shared static
-        /// table, where Add throws on a duplicate key.
-        /// </summary>
-        private int threadId;
+        /// <summary> Shared by every instance, like the table its ids go into </summary>
+        private static int threadId;
 
 
         public JSIBase(IWebView webView) : base(webView) { }
@@ -178,11 +175,10 @@ namespace Melbenex
         /// </summary>
         public int setTimeout(int milliseconds, JavascriptCallback callback, object[] arguments = null)
         {
-            // Long delays are split into one-second ticks so cancellation is checked between
-            // ticks. The integer division truncates before Math.Round, so 2500 ms gives 2 ticks of
-            // 1000 ms, not 2.5 s.
-            var waitTimes = (milliseconds < 1000) ? 1 : (int)Math.Round((double)(milliseconds / 1000));
-            milliseconds = (milliseconds < 1000) ? milliseconds : 1000;
+            // Long delays are split into equal ticks of at most a second: 2500 ms gives 3 ticks of
+            // 833 ms.
+            var waitTimes = (milliseconds < 1000) ? 1 : (int)Math.Ceiling(milliseconds / 1000.0);
+            milliseconds = (milliseconds < 1000) ? milliseconds : milliseconds / waitTimes;
 
             // The id must be registered before Start, or the worker could find it missing and skip
             // the callback.
@@ -200,9 +196,9 @@ namespace Melbenex
                         return;
                 }
 
-                callback?.Invoke(arguments);
-                // Runs after the callback, so the id stays live during the call.
-                UnregisterThread(threadId);
+                // Runs after the callback, even one that throws, so the id stays live during the call.
+                try { callback?.Invoke(arguments); }
+                finally { UnregisterThread(threadId); }
             }, false);
 
             RegisterThread(threadId, thread);
@@ -225,15 +221,15 @@ namespace Melbenex
         /// </summary>
         public int setInterval(int milliseconds, JavascriptCallback callback, object[] arguments = null)
         {
-            // Same tick split as setTimeout: 1500 ms becomes one tick of 1000 ms per cycle.
-            var waitTimes = (milliseconds < 1000) ? 1 : (int)Math.Round((double)(milliseconds / 1000));
-            milliseconds = (milliseconds < 1000) ? milliseconds : 1000;
+            // Same tick split as setTimeout: 1500 ms becomes two ticks of 750 ms per cycle.
+            var waitTimes = (milliseconds < 1000) ? 1 : (int)Math.Ceiling(milliseconds / 1000.0);
+            milliseconds = (milliseconds < 1000) ? milliseconds : milliseconds / waitTimes;
 
             var threadId = GetNewThreadId();
             var thread = A.Helper.RunOnThread(async () =>
             {
-                // This check is made without the lock. The locked check after the wait is what
-                // stops a callback that arrives after cancellation.
+                // The locked check after the wait is what stops a callback that arrives after
+                // cancellation.
                 while (threads.ContainsKey(threadId))
                 {
                     for (int i = 0; i < waitTimes; i++)
@@ -301,8 +297,7 @@ namespace Melbenex
 
         private int GetNewThreadId()
         {
-            threadId++;
-            return threadId;
+            return System.Threading.Interlocked.Increment(ref threadId);
         }
 
 

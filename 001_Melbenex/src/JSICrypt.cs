@@ -120,13 +120,9 @@ namespace Melbenex
                 hash = ((-hash) + (hash << 5) + c) & 0xffffffff;
             }
 
-            // Maps the unsigned value to a signed 32-bit result only when pointers are 8 bytes. In
-            // a 32-bit process the unsigned value is returned.
-            if (IntPtr.Size == 8)
-            {
-                if (hash > 0x7fffffff) hash -= 0x100000000;
-                else if (hash < -0x80000000) hash += 0x100000000;
-            }
+            // Maps the unsigned value to a signed 32-bit result, as Java's String.hashCode gives.
+            if (hash > 0x7fffffff) hash -= 0x100000000;
+            else if (hash < -0x80000000) hash += 0x100000000;
 
             return hash.ToString();
         }

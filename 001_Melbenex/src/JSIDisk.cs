@@ -178,19 +178,16 @@ namespace Melbenex
 		{
 
       // Verificar se a pasta onde o ficheiro é criado existe
-      try { if (!Directory.Exists(Path.GetDirectoryName(path))) return false; }
+      try { if (!Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(path)))) return false; }
       catch { return false; }
 
-      // Remover o ficheiro caso exista
-      try { if (File.Exists(path)) File.Delete(path); }
-      catch {}
+      // Escrever o conteudo num ficheiro temporário, para o ficheiro existente ficar intacto se falhar
+      try { File.WriteAllText(path + ".tmp", content, Encoding.UTF8); }
+      catch { File.Delete(path + ".tmp"); return false; }
 
-      // Verificar se o ficheiro foi removido
-      try { if (File.Exists(path)) return false; }
-      catch {}
-
-      // Escrever o conteudo do ficheiro
-			File.WriteAllText(path, content, Encoding.UTF8);
+      // Substituir o ficheiro caso exista, ou criá-lo
+      try { if (File.Exists(path)) File.Replace(path + ".tmp", path, null); else File.Move(path + ".tmp", path); }
+      catch { return false; }
 
       // Verificar se o ficheiro foi criado
       try { if (!File.Exists(path)) return false; }

@@ -71,7 +71,7 @@ namespace Melbenex
 
     public string Path_data ()
     {
-      string datapath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\" + webView.JSI.Invoke("Enviorement", "App_name", null, false) + "\\";
+      string datapath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar + webView.JSI.Invoke("Enviorement", "App_name", null, false) + Path.DirectorySeparatorChar;
       if (!Directory.Exists (datapath)) Directory.CreateDirectory (datapath);
 	  
       return datapath + "";
@@ -104,7 +104,7 @@ namespace Melbenex
 
     public string Path_downloads()
     {
-      return Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory) + Path.DirectorySeparatorChar;
+      return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads") + Path.DirectorySeparatorChar;
     }
 
     // -----------------------------------

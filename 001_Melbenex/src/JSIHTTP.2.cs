@@ -18,12 +18,14 @@ namespace Melbenex
         {
             if (data != null)
             {
-                // A JSON object becomes form fields and a JSON value becomes a plain text body; a
-                // missing body is sent as an empty form.
+                // A JSON object becomes form fields, a JSON value a plain text body and any other
+                // JSON (an array, a number) its JSON text; a missing body is sent as an empty form.
                 if (typeof(JObject).Equals(((object)data).GetType()))
                     data = ((JObject)data).ToObject<IDictionary<string, string>>();
                 else if (typeof(JValue).Equals(((object) data).GetType()))
                     data = ((JValue) data).Value<string>();
+                else if (!(((object) data) is string || ((object) data) is Dictionary<string, string>))
+                    data = Newtonsoft.Json.JsonConvert.SerializeObject(data);
             }
             else data = new Dictionary<string, string>();
             if (callback != null)

@@ -32,6 +32,8 @@ namespace Melbenex
                             data = ((JObject)data).ToObject<IDictionary<string, string>>();
                         else if (data.GetType() == typeof(JValue))
                             data = ((JValue)data).Value<string>();
+                        else if (!(data is string || data is Dictionary<string, string>))
+                            data = Newtonsoft.Json.JsonConvert.SerializeObject(data);
                         if (data.GetType() == typeof(Dictionary<string, string>))
                             foreach (var v in (IDictionary<string, string>)data)
                                 ((MultipartFormDataContent)content).Add(new StringContent(Uri.UnescapeDataString(v.Value)), Uri.UnescapeDataString(v.Key));
@@ -100,7 +102,7 @@ namespace Melbenex
                                         else
                                         {
                                             int length = (int)new System.IO.FileInfo(source).Length;
-                                            var stream = System.IO.File.OpenRead(source);
+                                            using var stream = System.IO.File.OpenRead(source);
                                             int from = x["bytes"]["from"] != null ? (int)x["bytes"]["from"].Value : 0;
                                             if (from < 0)
                                             {
@@ -142,7 +144,11 @@ namespace Melbenex
                                     }
                                 }
                             }
-                            catch { }
+                            catch (Exception e)
+                            {
+                                // An attachment that can't be sent fails the whole upload
+                                throw new InvalidOperationException("Attachment not sent: " + e.Message, e);
+                            }
                         }
                     }
                     if (configuration("SendBodyCompressedInGZIP", clientId))

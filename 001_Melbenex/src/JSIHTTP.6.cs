@@ -31,7 +31,7 @@ namespace Melbenex
 
             foreach (Cookie cookie in cookies)
                 if (cookie.Name.ToLower() == name)
-                    cookies[cookie.Name].Expired = true;
+                    cookie.Expired = true;
         }
 
         public string Cookie_get (string domain, string name, string clientId = null)
@@ -95,10 +95,10 @@ namespace Melbenex
                                     if (domain != null && domain != cookie.Domain.ToLower())
                                         continue;
 
-                                    var c = cookie;
-                                    // The decoded value is written back onto the Cookie object
-                                    // itself, not onto a copy.
-                                    c.Value = Uri.UnescapeDataString(c.Value.Replace("+", " "));
+                                    // The decoded value goes onto a copy, so the stored cookie
+                                    // keeps the value sent to servers.
+                                    var c = new Cookie(cookie.Name, "", cookie.Path, cookie.Domain) { Secure = cookie.Secure, HttpOnly = cookie.HttpOnly, Expires = cookie.Expires };
+                                    c.Value = Uri.UnescapeDataString(cookie.Value.Replace("+", " "));
 
                                     cookies.Add(c);
                                 }

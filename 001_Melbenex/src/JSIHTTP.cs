@@ -100,6 +100,12 @@ namespace Melbenex
             if (parameter == "automaticdecompression")
             {
                 Client(clientId).CancelPendingRequests();
+                // A handler can't change once it has sent a request: a new one takes its place, in
+                // a client with the same headers
+                var headers = Client(clientId).DefaultRequestHeaders;
+                Clients[id] = new HttpClient(Handlers[id] = new HttpClientHandler { CookieContainer = CookieContainers[id], AllowAutoRedirect = true, ServerCertificateCustomValidationCallback = Handlers[id].ServerCertificateCustomValidationCallback });
+                foreach (var header in headers)
+                    Clients[id].DefaultRequestHeaders.TryAddWithoutValidation(header.Key, header.Value);
                 if (value.GetType() == typeof(bool))
                 {
                     Handler(clientId).AutomaticDecompression = !value ? DecompressionMethods.None : DecompressionMethods.Deflate | DecompressionMethods.GZip;

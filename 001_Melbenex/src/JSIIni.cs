@@ -33,8 +33,9 @@ namespace Melbenex
             Init();
             key = key.ToLower();
             string file = KeyPath(key);
-            if (File.Exists(file)) File.Delete(file);
-            File.WriteAllText(file, Newtonsoft.Json.JsonConvert.SerializeObject(value), Encoding.UTF8);
+            // Written aside first, so the value already set survives a failed write
+            File.WriteAllText(file + ".tmp", Newtonsoft.Json.JsonConvert.SerializeObject(value), Encoding.UTF8);
+            if (File.Exists(file)) File.Replace(file + ".tmp", file, null); else File.Move(file + ".tmp", file);
             if (!File.Exists(file)) throw new InvalidOperationException("Cannot create ini file in \"" + file + "\"");
         }
 

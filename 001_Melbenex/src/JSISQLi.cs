@@ -202,7 +202,8 @@ namespace Melbenex
             return A.Helper.RunOnAwaitedTask(async () =>
             {
                 var transaction = Transaction(connectionId);
-                var reader = await new Microsoft.Data.Sqlite.SqliteCommand(queryString, Connection(connectionId), transaction).ExecuteReaderAsync();
+                using var command = new Microsoft.Data.Sqlite.SqliteCommand(queryString, Connection(connectionId), transaction);
+                using var reader = await command.ExecuteReaderAsync();
                 return ProcessQueryResult(reader);
             });
         }
@@ -220,7 +221,8 @@ namespace Melbenex
                 System.Collections.Generic.IDictionary<string, System.Collections.Generic.List<System.Collections.Generic.IDictionary<string, object>>> result = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<System.Collections.Generic.IDictionary<string, object>>>();
                 foreach (var val in queriesList)
                 {
-                    var reader = await new Microsoft.Data.Sqlite.SqliteCommand(val.Value, Connection(connectionId), transaction).ExecuteReaderAsync();
+                    using var command = new Microsoft.Data.Sqlite.SqliteCommand(val.Value, Connection(connectionId), transaction);
+                    using var reader = await command.ExecuteReaderAsync();
                     result[val.Key] = ProcessQueryResult(reader);
                 }
                 return result;
@@ -240,7 +242,7 @@ namespace Melbenex
             {
                 System.Collections.Generic.IDictionary<string, object> line = new System.Collections.Generic.Dictionary<string, object>();
                 for (int i = 0; i < reader.FieldCount; i++)
-                    line.Add(reader.GetName(i), reader.GetValue(i));
+                    line[reader.GetName(i)] = reader.GetValue(i);
                 result.Add(line);
             }
             return result;

@@ -54,8 +54,7 @@ namespace Melbenex
             {
                 View view = null;
 
-                // Unknown types leave view null, so a later Children.Add or StyleId assignment
-                // fails on the main thread.
+                // Unknown types leave view null, and nothing is created.
                 switch (type.ToLower())
                 {
                     case "scrollview":
@@ -75,6 +74,8 @@ namespace Melbenex
                         break;
                 }
 
+                if (view == null) return;
+
                 if (parentName != null)
                 {
                     Layout<View> parent = GetParent(parentName);
@@ -89,7 +90,7 @@ namespace Melbenex
                 if (name != null)
                 {
                     view.StyleId = name;
-                    views.Add(name.ToLower(), view);
+                    views[name.ToLower()] = view;
                 }
 
                 // Only attached views are tracked, since clearing works by removing them from
@@ -112,7 +113,7 @@ namespace Melbenex
                 if (view.StyleId != null && views.ContainsKey(view.StyleId.ToLower())) views.Remove(view.StyleId.ToLower());
                 if (views_clearOnNavigate.Contains(view)) views_clearOnNavigate.Remove(view);
                 
-                if (view.Parent != null) ((Layout<View>)view.Parent)?.Children.Remove(view);
+                if (view.Parent != null) (view.Parent as Layout<View>)?.Children.Remove(view);
             });
         }
 
@@ -133,8 +134,8 @@ namespace Melbenex
 
                 // A negative size is an inset from the parent's far edge, for example parent width
                 // 300, x 20 and w -10 give 300 - 10 - 20 = 270.
-                w = w > 0 ? w : ((View)view.Parent).Width + w - x;
-                h = h > 0 ? h : ((View)view.Parent).Height + h - y;
+                w = w > 0 || view.Parent == null ? w : ((View)view.Parent).Width + w - x;
+                h = h > 0 || view.Parent == null ? h : ((View)view.Parent).Height + h - y;
 
                 AbsoluteLayout.SetLayoutBounds(view, new Rectangle(x, y, w, h));
             });
@@ -252,8 +253,8 @@ namespace Melbenex
         {
             A.Helper.RunOnMainThread(() =>
             {
-                // The cast throws if the named view exists but is not a Label.
-                Label label = (Label)GetView(name);
+                // A named view that is not a Label is left as it is.
+                Label label = GetView(name) as Label;
 
                 if (label == null) return;
 
@@ -270,7 +271,7 @@ namespace Melbenex
                 foreach (View view in views_clearOnNavigate)
                 {
                     if (view.StyleId != null && views.ContainsKey(view.StyleId.ToLower())) views.Remove(view.StyleId.ToLower());
-                    if (view.Parent != null) ((Layout<View>)view.Parent)?.Children.Remove(view);
+                    if (view.Parent != null) (view.Parent as Layout<View>)?.Children.Remove(view);
                 }
 
 

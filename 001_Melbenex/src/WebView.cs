@@ -131,6 +131,15 @@ namespace Melbenex
             set
             {
                 _outerScroll = value;
+
+                // Set after the constructor (from XAML or an initializer): the layout moves into
+                // the scroll view that the constructor would have made
+                if (value && scrollView == null && absoluteView != null)
+                {
+                    scrollView = new CustomScrollView { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand, StyleId = "Melbenex_WebView_ScrollView" };
+                    Content = scrollView;
+                    scrollView.Content = absoluteView;
+                }
             }
         }
 
@@ -206,8 +215,8 @@ namespace Melbenex
         }
 
         /// <summary>
-        /// OuterScroll is read here, during construction, so a value set from XAML afterwards does
-        /// not add the scroll view; only its default applies.
+        /// OuterScroll is read here, during construction; a value set afterwards adds the scroll
+        /// view in its setter.
         /// </summary>
         public void Constructor()
         {
@@ -255,10 +264,10 @@ namespace Melbenex
         }
 
         /// <summary>
-        /// Unsubscribes from static events in the finalizer; the subscriptions made in Rendered()
-        /// keep this object reachable from those static events.
+        /// Unsubscribes from the static events that Rendered() subscribed to, which keep this
+        /// object reachable; called when the web view is discarded.
         /// </summary>
-        ~WebView()
+        public void Unrendered()
         {
             A.Helper.OnLog -= Internal.Log;
 

@@ -21,6 +21,7 @@ namespace Melbenex.Droid
         public override bool OnStopJob(JobParameters args)
         {
             window.Visibility(false);
+            window.webView.Unrendered();
             HelperPlatform.Job = null;
             return false;
         }
@@ -30,6 +31,7 @@ namespace Melbenex.Droid
         public void End()
         {
             window.Visibility(false);
+            window.webView.Unrendered();
             HelperPlatform.Job = null;
             JobFinished(parameters, false);
         }

@@ -143,6 +143,10 @@ namespace Melbenex.Tests
             Assert.True(Phone.Printed(mark, "[window] removed CustomWebView"));
             Assert.True(Phone.Printed(mark, "[job] finished #1"));
             Assert.Null(HelperPlatform.Job);
+            var ended = Phone.Mark();
+            A.Log(LogLevel.INFO, "Tests", "after the job");
+            Assert.True(Phone.Printed(ended, "[script] window.dispatchEvent(new CustomEvent(\"Melbenex.log\", { detail: {\"origin\":\"Native\",\"level\":0,\"source\":\"Tests\",\"text\":\"after the job\""));
+            Assert.False(Phone.Printed(ended, "[service script]", 300));
 
             var service = Phone.Mark();
             Call("Base_serviceVisibility", true);

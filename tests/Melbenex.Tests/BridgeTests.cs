@@ -4,6 +4,7 @@ using SixLabors.ImageSharp.PixelFormats;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Melbenex.Tests
@@ -44,6 +45,13 @@ namespace Melbenex.Tests
             Call("Base_cancelTimeout", new object[] { int.Parse(cancelled) });
             Assert.True(Phone.Printed(mark, "fired()"));
             Assert.False(Phone.Printed(mark, "cancelled()", 600));
+
+            // Timers of two web views get ids of their own, and a delay is kept to its fraction of a second
+            var ids = new[] { new WebView().JSI, new WebView().JSI }.Select(other => int.Parse(other.Invoke("Base_setTimeout", "[300, null]")));
+            Assert.Equal(2, ids.Distinct().Count());
+            Call("Base_setTimeout", new object[] { 1900, "function (){ late(); }" });
+            Assert.False(Phone.Printed(mark, "late()", 1500));
+            Assert.True(Phone.Printed(mark, "late()"));
 
             for (int i = 0; i < 50; i++)
                 Assert.InRange(int.Parse(Call("Base_rand", new object[] { 3, 5 })), 3, 5);
@@ -113,6 +121,7 @@ namespace Melbenex.Tests
 
             Assert.Equal("GET /g h1 sent=a%20b ", JsonConvert.DeserializeObject<string>(Call("HTTP_get", new object[] { url + "g" })));
             Assert.Equal("POST /p h1 sent=a%20b a=1", JsonConvert.DeserializeObject<string>(Call("HTTP_post", new object[] { url + "p", new { a = "1" } })));
+            Assert.Equal("POST /p h1 sent=a%20b [1,2]", JsonConvert.DeserializeObject<string>(Call("HTTP_post", new object[] { url + "p", new[] { 1, 2 } })));
             Assert.StartsWith("DELETE /d h1", JsonConvert.DeserializeObject<string>(Call("HTTP_delete", new object[] { url + "d" })));
 
             var file = TempPath("upload.txt");
@@ -120,10 +129,22 @@ namespace Melbenex.Tests
             var upload = JsonConvert.DeserializeObject<string>(Call("HTTP_Post_upload", new object[] { url + "up", new { k = "v" }, new[] { new { source = file, id = "f", name = "upload.txt" } } }));
             Assert.Contains("attached", upload);
             Assert.Contains("name=k", upload);
+            Assert.Null(Call("HTTP_Post_upload", new object[] { url + "up", new { k = "v" }, new[] { new { source = file, mime = "not a mime" } } }));
+
+            // A client that has sent requests can still change its decompression
+            Call("HTTP_configure", new object[] { "AutomaticDecompression", false });
+            Assert.Equal("false", Call("HTTP_configuration", new object[] { "AutomaticDecompression" }));
 
             Call("HTTP_get", new object[] { url + "cookie" });
             Assert.Equal("\"yes\"", Call("HTTP_Cookie_get", new object[] { "http://127.0.0.1", "served" }));
             Assert.Contains("\"Name\":\"served\"", Call("HTTP_Cookies_get", new object[] { ".127.0.0.1" }));
+            // Listing decodes the values it answers, not the cookies sent
+            Assert.Contains("sent=a%20b", JsonConvert.DeserializeObject<string>(Call("HTTP_get", new object[] { url + "g" })));
+            // Every cookie of that name is unset, whatever its path
+            Call("HTTP_Cookie_set", new object[] { "http://127.0.0.1", "twin", "1", false, "/" });
+            Call("HTTP_Cookie_set", new object[] { "http://127.0.0.1", "twin", "2", false, "/echo" });
+            Call("HTTP_Cookie_unset", new object[] { "http://127.0.0.1/echo", "twin" });
+            Assert.DoesNotContain("twin", JsonConvert.DeserializeObject<string>(Call("HTTP_get", new object[] { url + "echo" })));
             Assert.Equal("null", Call("HTTP_get", new object[] { url + "missing" }));
             Call("HTTP_Cookies_clear", new object[0]);
             Assert.Equal("GET /echo h1  ", JsonConvert.DeserializeObject<string>(Call("HTTP_get", new object[] { url + "echo" })));
@@ -160,6 +181,7 @@ namespace Melbenex.Tests
             Assert.Equal("2", Call("SQLi_scalar", new object[] { "SELECT count(*) FROM t" }));
             Assert.Equal("true", Call("SQLi_rollback", new object[0]));
             Assert.Equal("[{\"a\":1,\"b\":\"one\"}]", Call("SQLi_query", new object[] { "SELECT a, b FROM t" }));
+            Assert.Equal("[{\"a\":1}]", Call("SQLi_query", new object[] { "SELECT b AS a, a FROM t" }));
             Assert.Equal("false", Call("SQLi_commit", new object[0]));
             Call("SQLi_close", new object[0]);
         }

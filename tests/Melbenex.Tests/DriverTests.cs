@@ -20,8 +20,10 @@ namespace Melbenex.Tests
         {
             webView.HideWhileLoading = true;
             webView.JSI.Invoke("View_create", "[\"label\", \"temporary\", \"Melbenex_WebView_AbsoluteView\", true]");
+            webView.JSI.Invoke("View_create", "[\"button\", \"unknown\", \"Melbenex_WebView_AbsoluteView\"]");
             Host.Idle();
             Assert.Equal(2, webView.absoluteView.Children.Count);
+            Assert.False(Phone.Printed(mark, "[crash]", 0));
             webView.JSI.Invoke("Base_setTimeout", "[300, \"function (){ stale(); }\"]");
 
             Host.Run(() => webView.Internal.NavigationStarted(Phone.Server + "next"));
@@ -37,6 +39,7 @@ namespace Melbenex.Tests
             Assert.False(Shown("loadingView"));
             Assert.True(webView.rendererView.IsVisible);
             Assert.False(webView.Internal.IsOuterScrollActive);
+            Assert.True(new WebView { OuterScroll = true }.Internal.IsOuterScrollActive);
             webView.HideWhileLoading = false;
         }
 
