@@ -90,7 +90,8 @@ namespace Melbenex.Droid
 		/// <summary>
 		/// Returns 1 for a null callback. Otherwise the id joins count+1 with four timestamp
 		/// digits: count 2 and timestamp "9876543210" give "3" + "5432" = 35432. The timestamp
-		/// string needs at least eight characters, and Add throws if the id is already registered.
+		/// string needs at least eight characters, and an id still registered moves the first part
+		/// up until the id is free.
 		/// </summary>
 		public static int AddRequestPermissionCallback (this Helper helper, JavascriptCallback callback)
 		{
@@ -98,6 +99,9 @@ namespace Melbenex.Droid
 				return 1;
 			}
 			int cbid = int.Parse ((RequestPermissionsResultCallbacks.Count + 1).ToString () + A.Helper.GetTimestamp ().ToString ().Substring (4, 4));
+			while (RequestPermissionsResultCallbacks.ContainsKey (cbid)) {
+				cbid += 10000;
+			}
 			RequestPermissionsResultCallbacks.Add (cbid, callback);
 			return cbid;
 		}

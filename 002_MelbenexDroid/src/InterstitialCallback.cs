@@ -15,6 +15,10 @@ namespace Melbenex.Droid
 		public override void OnAdLoaded (InterstitialAd interstitialAd)
 		{
 			base.OnAdLoaded (interstitialAd);
+			// A load that a later load or a show has replaced keeps nothing.
+			if (this.JSIAdmob.interstitialCallback != this) {
+				return;
+			}
 			this.loaded = true;
 			// Stores the ad on JSIAdmob, where Interstitial_show takes it. onLoaded is read at
 			// this point, so a replacement set by a later load call is the one notified.

@@ -101,10 +101,9 @@ namespace Melbenex.Droid
             }
 
 
-            FileStream fileStream = System.IO.File.OpenRead(fromFile);
-            Stream outputStream = Android.App.Application.Context.ContentResolver.OpenOutputStream(imageExternalUri);
-            // Neither stream is disposed here, so flushing and closing depend on finalization.
-            fileStream.CopyTo(outputStream);
+            using (FileStream fileStream = System.IO.File.OpenRead(fromFile))
+            using (Stream outputStream = Android.App.Application.Context.ContentResolver.OpenOutputStream(imageExternalUri))
+                fileStream.CopyTo(outputStream);
 
             cv.Clear();
             if (Build.VERSION.SdkInt > BuildVersionCodes.Q) 

@@ -103,7 +103,7 @@ namespace Melbenex.Droid
             {
                 builder.SetVisibility((int)NotificationVisibility.Public);
             }
-            builder.SetDefaults((int)NotificationDefaults.Sound | (int)NotificationDefaults.Vibrate);
+            builder.SetDefaults((HelperPlatform.GetResourceId(A.Helper, "raw", "notification") != 0 ? 0 : (int)NotificationDefaults.Sound) | (int)NotificationDefaults.Vibrate);
             builder.SetSmallIcon(icon);
 
 
@@ -136,9 +136,9 @@ namespace Melbenex.Droid
             Intent intent;
             intent = Application.Context.PackageManager.GetLaunchIntentForPackage(Application.Context.PackageName);
             intent.AddFlags(ActivityFlags.ClearTop);
-            // Request code 1 with CancelCurrent means every notification shares one tap intent,
-            // and posting a new one cancels the previous intent.
-            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, 1, intent, Build.VERSION.SdkInt >= BuildVersionCodes.S ? PendingIntentFlags.Immutable | PendingIntentFlags.CancelCurrent : PendingIntentFlags.CancelCurrent);
+            // Request code 1 with UpdateCurrent means every notification shares one tap intent,
+            // which keeps working for the earlier ones.
+            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, 1, intent, Build.VERSION.SdkInt >= BuildVersionCodes.S ? PendingIntentFlags.Immutable | PendingIntentFlags.UpdateCurrent : PendingIntentFlags.UpdateCurrent);
             builder.SetContentIntent(pendingIntent);
             notificationManager.Notify(id != -1 ? id : A.Helper.GetTimestamp(), builder.Build());
                  

@@ -119,7 +119,7 @@ namespace Melbenex.Droid
                 {
                     try
                     {
-                        var ws = new System.Net.WebClient();
+                        using var ws = new System.Net.WebClient();
                         var c = ws.DownloadData(url[1..]);
                         var _stream = new System.IO.MemoryStream(c);
                         return new WebResourceResponse("", "", _stream);
@@ -131,8 +131,9 @@ namespace Melbenex.Droid
                 }
                 else if (url.StartsWith("local://"))
                 {
-                    var path = url[8..];
-                    if (!System.IO.File.Exists(path)) return null;
+                    // Only files inside the app's data folder are served
+                    var path = System.IO.Path.GetFullPath(url[8..]);
+                    if (!path.StartsWith(JSIEnviorement.Path_data()) || !System.IO.File.Exists(path)) return null;
                     var b = System.IO.File.ReadAllBytes(path);
                     var _stream = new System.IO.MemoryStream(b);
                     return new WebResourceResponse("", "", _stream);

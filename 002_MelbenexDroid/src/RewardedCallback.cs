@@ -15,6 +15,10 @@ namespace Melbenex.Droid
 		public override void OnAdLoaded (RewardedAd rewardedAd)
 		{
 			base.OnAdLoaded (rewardedAd);
+			// A load that a later load or a show has replaced keeps nothing.
+			if (this.JSIAdmob.rewardedCallback != this) {
+				return;
+			}
 			this.loaded = true;
 			// Stores the ad where Rewarded_show takes it, then notifies whichever onLoaded is
 			// current.

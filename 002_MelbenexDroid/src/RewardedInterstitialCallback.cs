@@ -15,6 +15,10 @@ namespace Melbenex.Droid
 		public override void OnAdLoaded (RewardedInterstitialAd rewardedInterstitialAd)
 		{
 			base.OnAdLoaded (rewardedInterstitialAd);
+			// A load that a later load or a show has replaced keeps nothing.
+			if (this.JSIAdmob.rewardedInterstitialCallback != this) {
+				return;
+			}
 			this.loaded = true;
 			// Stores the ad where RewardedInterstitial_show takes it, then notifies whichever
 			// onLoaded is current.

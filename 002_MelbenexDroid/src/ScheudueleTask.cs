@@ -52,7 +52,7 @@ namespace Melbenex.Droid
             {
                 builder.SetVisibility((int)NotificationVisibility.Public);
             }
-            builder.SetDefaults((int)NotificationDefaults.Sound | (int)NotificationDefaults.Vibrate);
+            builder.SetDefaults((HelperPlatform.GetResourceId(A.Helper, "raw", "notification") != 0 ? 0 : (int)NotificationDefaults.Sound) | (int)NotificationDefaults.Vibrate);
             builder.SetSmallIcon(icon);
             try
             {
@@ -82,7 +82,7 @@ namespace Melbenex.Droid
             Intent intent2;
             intent2 = Application.Context.PackageManager.GetLaunchIntentForPackage(Application.Context.PackageName);
             intent2.AddFlags(ActivityFlags.ClearTop);
-            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, 1, intent2, Build.VERSION.SdkInt >= BuildVersionCodes.S ? PendingIntentFlags.Immutable | PendingIntentFlags.CancelCurrent : PendingIntentFlags.CancelCurrent);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, 1, intent2, Build.VERSION.SdkInt >= BuildVersionCodes.S ? PendingIntentFlags.Immutable | PendingIntentFlags.UpdateCurrent : PendingIntentFlags.UpdateCurrent);
             builder.SetContentIntent(pendingIntent);
             // The id is a fresh timestamp, so repeating alarms stack up as separate notifications.
             notificationManager.Notify(A.Helper.GetTimestamp(), builder.Build());

@@ -102,7 +102,7 @@ namespace Android.App
     }
 
     [Flags]
-    public enum PendingIntentFlags { Immutable = 0x4000000, CancelCurrent = 0x10000000 }
+    public enum PendingIntentFlags { Immutable = 0x4000000, UpdateCurrent = 0x8000000 }
 
     public class PendingIntent : Java.Lang.Object
     {

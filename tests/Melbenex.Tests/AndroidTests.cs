@@ -51,6 +51,17 @@ namespace Melbenex.Tests
                 image.SaveAsPng(picture);
             Assert.Equal("true", Call("Media_save", picture, "Trips"));
             Assert.Equal(File.ReadAllBytes(picture), File.ReadAllBytes(Path.Combine(Host.Storage, "sdcard", "Pictures", "Trips", Path.GetFileName(picture))));
+            using (File.Open(picture, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+
+            // The page's local scheme serves the app's data folder alone
+            var page = JsonConvert.DeserializeObject<string>(Call("Enviorement_Path_data")) + "page.html";
+            File.WriteAllText(page, "<p>local</p>");
+            Call("Base_link", "local://" + page);
+            Assert.True(Phone.Printed(mark, "[loaded] local://" + page));
+            Call("Base_link", "local://" + picture);
+            Assert.True(Phone.Printed(mark, "[load error] local://" + picture));
+            Host.Idle();
+            Host.Tap("Exit");
         }
 
         [Fact]
@@ -72,6 +83,16 @@ namespace Melbenex.Tests
             Assert.True(Phone.Printed(mark, "android.permission.CAMERA\\\":true,\\\"android.permission.READ_CONTACTS\\\":false"));
             Assert.Equal("true", Call("User_Permission_check", "android.permission.CAMERA"));
             Assert.Equal("true", Call("User_Flashlight_set", true));
+
+            // A permission request still waiting keeps its id when an earlier one is answered
+            var callback = new JavascriptCallback(Phone.WebView, "function (granted){ }");
+            var first = A.Helper.AddRequestPermissionCallback(callback);
+            var waiting = A.Helper.AddRequestPermissionCallback(callback);
+            HelperPlatform.OnRequestPermissionsResult(first, new string[0], new Android.Content.PM.Permission[0]);
+            var next = A.Helper.AddRequestPermissionCallback(callback);
+            Assert.NotEqual(waiting, next);
+            HelperPlatform.OnRequestPermissionsResult(waiting, new string[0], new Android.Content.PM.Permission[0]);
+            HelperPlatform.OnRequestPermissionsResult(next, new string[0], new Android.Content.PM.Permission[0]);
 
             Call("User_toast", "hello");
             Assert.True(Phone.Printed(mark, "[toast] hello"));
