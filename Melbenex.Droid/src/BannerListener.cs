@@ -15,7 +15,7 @@ namespace Melbenex.Droid
 
 		public override void OnAdFailedToLoad (LoadAdError adError)
 		{
-			A.Log (2, "Admob Banner", "Failed loading ad. Error code: ", new object[] { adError.Code, adError.Message });
+			A.Log (LogLevel.ERROR, "Admob Banner", "Failed loading ad. Error code: ", new object[] { adError.Code, adError.Message });
 			// Load failures are logged and passed to the element with the SDK error code.
 			this.Element.Failed (adError.Code);
 		}

@@ -69,12 +69,12 @@ namespace Melbenex.Droid
 		{
 			// A missing error is reported with code 0, so scripts always receive two arguments.
 			if (e == null) {
-				A.Log (2, "Admob ConsentInformation", "Failed loading Consent. Error code: null", null);
+				A.Log (LogLevel.ERROR, "Admob ConsentInformation", "Failed loading Consent. Error code: null", null);
 				if (this.onLoaded != null) {
 					this.onLoaded.Invoke (false, 0);
 				}
 			} else {
-				A.Log (2, "Admob ConsentInformation", "Failed loading Consent. Error code: ", new object[] { e.ErrorCodeData (), e.Message });
+				A.Log (LogLevel.ERROR, "Admob ConsentInformation", "Failed loading Consent. Error code: ", new object[] { e.ErrorCodeData (), e.Message });
 				if (this.onLoaded != null) {
 					this.onLoaded.Invoke (false, e.ErrorCodeData ());
 				}
@@ -116,12 +116,12 @@ namespace Melbenex.Droid
 		public void OnConsentFormLoadFailure (Xamarin.Google.UserMesssagingPlatform.FormError e)
 		{
 			if (e == null) {
-				A.Log (2, "Admob ConsentInformation Present", "Failed Getting Consent Form. Error code: null", null);
+				A.Log (LogLevel.ERROR, "Admob ConsentInformation Present", "Failed Getting Consent Form. Error code: null", null);
 				if (this.onPresented != null) {
 					this.onPresented.Invoke (false, 0);
 				}
 			} else {
-				A.Log (2, "Admob ConsentInformation Present", "Failed Getting Consent Form. Error code: ", new object[] { e.ErrorCodeData (), e.Message });
+				A.Log (LogLevel.ERROR, "Admob ConsentInformation Present", "Failed Getting Consent Form. Error code: ", new object[] { e.ErrorCodeData (), e.Message });
 				if (this.onPresented != null) {
 					this.onPresented.Invoke (false, e.ErrorCodeData ());
 				}
@@ -142,17 +142,17 @@ namespace Melbenex.Droid
 		{
 			// A dismissal error reports (false, code) and skips the status check.
 			if (e != null) {
-				A.Log (2, "Admob ConsentInformation Present", "Failed Presenting Consent. Error code: ", new object[] { e.ErrorCodeData (), e.Message });
+				A.Log (LogLevel.ERROR, "Admob ConsentInformation Present", "Failed Presenting Consent. Error code: ", new object[] { e.ErrorCodeData (), e.Message });
 				if (this.onPresented != null) {
 					this.onPresented.Invoke (false, e.ErrorCodeData ());
 				}
 				return;
 			}
-			// Status is read again after dismissal. The first argument is true only when status
-			// equals 3, and the raw status is passed second.
+			// Status is read again after dismissal. The first argument is true only when consent
+			// was obtained, and the raw status is passed second.
 			int status = Xamarin.Google.UserMesssagingPlatform.UserMessagingPlatform.GetConsentInformation (Android.App.Application.Context).ConsentStatus;
 			if (this.onPresented != null) {
-				this.onPresented.Invoke (status == 3, status);
+				this.onPresented.Invoke (status == Xamarin.Google.UserMesssagingPlatform.ConsentInformationConsentStatus.Obtained, status);
 			}
 		}
 

@@ -41,7 +41,7 @@ namespace Melbenex.Droid
 				return;
 			}
 			// JobScheduler exists only from API 21.
-			if ((int)Build.VERSION.SdkInt < 21) {
+			if (Build.VERSION.SdkInt < BuildVersionCodes.Lollipop) {
 				return;
 			} // SDK 21 and above
 			// Without a service URI the job has nothing to call, so nothing is scheduled.
@@ -159,7 +159,7 @@ namespace Melbenex.Droid
 		public static bool HaveOverlayPermission (this Helper helper)
 		{
 			// From API 23 overlay access is a special setting, not a normal manifest grant.
-			if ((int)Build.VERSION.SdkInt >= 23) {
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.M) {
 				return Settings.CanDrawOverlays (Application.Context);
 			}
 			Permission permission = Application.Context.PackageManager.CheckPermission ("android.permission.SYSTEM_ALERT_WINDOW", Application.Context.PackageName);

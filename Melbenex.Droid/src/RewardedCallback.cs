@@ -35,7 +35,7 @@ namespace Melbenex.Droid
 			// failed makes the next Rewarded_load for this unit start a new request instead of
 			// reusing this callback.
 			this.failed = true;
-			A.Log (2, "Admob Rewarded", "Failed loading ad. Error: ", new object[] { e.ToString () });
+			A.Log (LogLevel.ERROR, "Admob Rewarded", "Failed loading ad. Error: ", new object[] { e.ToString () });
 			if (this.onLoaded != null) {
 				this.onLoaded.Invoke (false, e.Code);
 			}

@@ -41,9 +41,6 @@ namespace Melbenex
         public static void Log(LogLevel level, string source, string text, params object[] data)
             => Log("Native", (int)level, source, text, data);
 
-        public static void Log(int level, string source, string text, params object[] data)
-            => Log("Native", level, source, text, data);
-
         /// <summary> Writes the entry out and hands it to every Helper.OnLog listener </summary>
         public static void Log(string origin, int level, string source, string text, object[] data)
         {

@@ -38,7 +38,7 @@ namespace Melbenex
 				// too.
 				SetLastResponse(clientId, response);
 				string body = new StreamReader(await response.Content.ReadAsStreamAsync()).ReadToEnd();
-				if (!response.IsSuccessStatusCode) A.Log(2, "JSI.HTTP.delete", "HTTP response error status code", clientId, url, response.StatusCode, body);
+				if (!response.IsSuccessStatusCode) A.Log(LogLevel.ERROR, "JSI.HTTP.delete", "HTTP response error status code", clientId, url, response.StatusCode, body);
 				// A failed status yields null unless the ReturnContentOnNavigateError setting is
 				// on for this client; the body is read and logged either way.
 				return !response.IsSuccessStatusCode && !configuration("ReturnContentOnNavigateError", clientId) ? null : body;

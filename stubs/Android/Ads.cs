@@ -217,6 +217,11 @@ namespace Xamarin.Google.UserMesssagingPlatform
         void OnConsentFormDismissed(FormError error);
     }
 
+    public static class ConsentInformationConsentStatus
+    {
+        public const int Required = 2, Obtained = 3;
+    }
+
     public interface IConsentInformation
     {
         bool IsConsentFormAvailable { get; }
@@ -241,11 +246,10 @@ namespace Xamarin.Google.UserMesssagingPlatform
             void OnConsentFormLoadFailure(FormError error);
         }
 
-        /// <summary> Consent statuses: 1 not required, 2 required, 3 obtained </summary>
         class Consent : IConsentInformation, IConsentForm
         {
             public bool IsConsentFormAvailable => true;
-            public int ConsentStatus { get; set; } = 2;
+            public int ConsentStatus { get; set; } = ConsentInformationConsentStatus.Required;
 
             public void RequestConsentInfoUpdate(Activity activity, ConsentRequestParameters parameters, IConsentInformationOnConsentInfoUpdateSuccessListener onSuccess, IConsentInformationOnConsentInfoUpdateFailureListener onFailure)
                 => Android.Host.Post(onSuccess.OnConsentInfoUpdateSuccess);
@@ -253,7 +257,7 @@ namespace Xamarin.Google.UserMesssagingPlatform
             public void Show(Activity activity, IConsentFormOnConsentFormDismissedListener onDismissed)
             {
                 Android.Host.Print("consent", "form shown, the user consents");
-                ConsentStatus = 3;
+                ConsentStatus = ConsentInformationConsentStatus.Obtained;
                 Android.Host.Post(() => onDismissed.OnConsentFormDismissed(null));
             }
         }
