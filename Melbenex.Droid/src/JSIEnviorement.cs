@@ -199,8 +199,7 @@ namespace Melbenex.Droid
             objdata.Add("sdk", Build.VERSION.SdkInt);
             objdata.Add("release", Build.VERSION.Release);
             objdata.Add("version", DeviceInfo.VersionString);
-            IDictionary<string, Object> data = objdata;
-            return data;
+            return objdata;
         }
 
 

@@ -133,8 +133,7 @@ namespace Melbenex.Droid
                 builder.SetChannelId(channelId);
             }
 
-            Intent intent;
-            intent = Application.Context.PackageManager.GetLaunchIntentForPackage(Application.Context.PackageName);
+            Intent intent = Application.Context.PackageManager.GetLaunchIntentForPackage(Application.Context.PackageName);
             intent.AddFlags(ActivityFlags.ClearTop);
             // Request code 1 with UpdateCurrent means every notification shares one tap intent,
             // which keeps working for the earlier ones.

@@ -4,7 +4,6 @@ using Android.Webkit;
 using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using A = Melbenex.A;
 
 [assembly: ExportRenderer(typeof(Melbenex.Renderer), typeof(Melbenex.Droid.Renderer))]
 [assembly: ExportRenderer(typeof(Melbenex.CustomScrollView), typeof(Melbenex.Droid.CustomScrollViewRenderer))]
@@ -120,9 +119,7 @@ namespace Melbenex.Droid
                     try
                     {
                         using var ws = new System.Net.WebClient();
-                        var c = ws.DownloadData(url[1..]);
-                        var _stream = new System.IO.MemoryStream(c);
-                        return new WebResourceResponse("", "", _stream);
+                        return new WebResourceResponse("", "", new System.IO.MemoryStream(ws.DownloadData(url[1..])));
                     }
                     catch
                     {
@@ -134,9 +131,7 @@ namespace Melbenex.Droid
                     // Only files inside the app's data folder are served
                     var path = System.IO.Path.GetFullPath(url[8..]);
                     if (!path.StartsWith(JSIEnviorement.Path_data()) || !System.IO.File.Exists(path)) return null;
-                    var b = System.IO.File.ReadAllBytes(path);
-                    var _stream = new System.IO.MemoryStream(b);
-                    return new WebResourceResponse("", "", _stream);
+                    return new WebResourceResponse("", "", new System.IO.MemoryStream(System.IO.File.ReadAllBytes(path)));
                 }
                 var requestAction = base.ShouldInterceptRequest(sender, request);
 

@@ -79,10 +79,9 @@ namespace Melbenex.Droid
                 builder.SetChannelId(channelId);
             }
 
-            Intent intent2;
-            intent2 = Application.Context.PackageManager.GetLaunchIntentForPackage(Application.Context.PackageName);
-            intent2.AddFlags(ActivityFlags.ClearTop);
-            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, 1, intent2, Build.VERSION.SdkInt >= BuildVersionCodes.S ? PendingIntentFlags.Immutable | PendingIntentFlags.UpdateCurrent : PendingIntentFlags.UpdateCurrent);
+            Intent launchIntent = Application.Context.PackageManager.GetLaunchIntentForPackage(Application.Context.PackageName);
+            launchIntent.AddFlags(ActivityFlags.ClearTop);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, 1, launchIntent, Build.VERSION.SdkInt >= BuildVersionCodes.S ? PendingIntentFlags.Immutable | PendingIntentFlags.UpdateCurrent : PendingIntentFlags.UpdateCurrent);
             builder.SetContentIntent(pendingIntent);
             // The id is a fresh timestamp, so repeating alarms stack up as separate notifications.
             notificationManager.Notify(A.Helper.GetTimestamp(), builder.Build());

@@ -26,8 +26,6 @@ namespace Melbenex
 
         private byte[] HMAC(HMAC hmac, byte[] data)
         {
-            // This encoder is not used. The key and data are already bytes.
-            UTF8Encoding utf8 = new UTF8Encoding();
             return hmac.ComputeHash(data);
         }
 
@@ -79,7 +77,7 @@ namespace Melbenex
                 foreach (char c in data)
                 {
                     i++;
-                    int chr = (int)c;
+                    int chr = c;
                     result += (result != "" ? "." : "") + ((chr * 2) + (length - i)).ToString();
                 }
             }

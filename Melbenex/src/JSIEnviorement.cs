@@ -74,7 +74,7 @@ namespace Melbenex
       string datapath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar + webView.JSI.Invoke("Enviorement", "App_name", null, false) + Path.DirectorySeparatorChar;
       if (!Directory.Exists (datapath)) Directory.CreateDirectory (datapath);
 	  
-      return datapath + "";
+      return datapath;
     }
 	
     public string Path_temp()
@@ -202,15 +202,12 @@ namespace Melbenex
 
     public string Device_orientation()
     {
-      var mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
       return DeviceDisplay.MainDisplayInfo.Orientation.ToString();
     }
 		
     public int Device_rotation()
     {
-      var mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
-      var rotation = mainDisplayInfo.Rotation;
-      switch (rotation)
+      switch (DeviceDisplay.MainDisplayInfo.Rotation)
       {
         case DisplayRotation.Rotation0:
           return 0;

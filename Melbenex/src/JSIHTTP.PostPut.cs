@@ -6,9 +6,7 @@ namespace Melbenex
     {
         public string post(string url, dynamic data = null, JavascriptCallback callback = null, string clientId = null)
         {
-            // Returns the identifier SendBodyRequest assigns to the request.
-            string tid = SendBodyRequest("post", url, data, callback, clientId);
-            return tid;
+            return SendBodyRequest("post", url, data, callback, clientId);
         }
 
         /// <summary>
@@ -16,8 +14,7 @@ namespace Melbenex
         /// </summary>
         public string put(string url, dynamic data, JavascriptCallback callback = null, string clientId = null)
         {
-            string tid = SendBodyRequest("put", url, data, callback, clientId);
-            return tid;
+            return SendBodyRequest("put", url, data, callback, clientId);
         }
     }
 }

@@ -116,8 +116,6 @@ namespace Melbenex
                                             var allbytes = new byte[from + bytesLength];
                                             stream.Read(allbytes, 0, from + bytesLength);
                                             attachment = new ByteArrayContent(allbytes, from, bytesLength);
-                                            stream.Close();
-                                            stream.Dispose();
                                         }
                                     }
                                     if (x["mime"] != null)

@@ -113,10 +113,10 @@ namespace Melbenex
                 }
                 catch (Exception)
                 {
-                    return (object)false;
+                    return false;
                 }
 
-                return (object)true;
+                return true;
             });
         }
 
