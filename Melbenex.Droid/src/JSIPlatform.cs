@@ -117,12 +117,12 @@ namespace Melbenex.Droid
                 // granted. The result true only means the broadcast was sent.
                 if (ContextCompat.CheckSelfPermission(Application.Context, "com.android.launcher.permission.INSTALL_SHORTCUT") == Permission.Granted)
                 {
-                    Intent viewIntent2 = new Intent("com.android.launcher.action.INSTALL_SHORTCUT");
-                    viewIntent2.PutExtra(Intent.ExtraShortcutIntent, viewIntent);
-                    viewIntent2.PutExtra(Intent.ExtraShortcutName, HelperPlatform.AppName(A.Helper));
-                    viewIntent2.PutExtra("duplicate", false);
-                    viewIntent2.PutExtra(Intent.ExtraShortcutIconResource, Intent.ShortcutIconResource.FromContext(Application.Context, icon));
-                    Application.Context.SendBroadcast(viewIntent2);
+                    Intent installShortcutIntent = new Intent("com.android.launcher.action.INSTALL_SHORTCUT");
+                    installShortcutIntent.PutExtra(Intent.ExtraShortcutIntent, viewIntent);
+                    installShortcutIntent.PutExtra(Intent.ExtraShortcutName, HelperPlatform.AppName(A.Helper));
+                    installShortcutIntent.PutExtra("duplicate", false);
+                    installShortcutIntent.PutExtra(Intent.ExtraShortcutIconResource, Intent.ShortcutIconResource.FromContext(Application.Context, icon));
+                    Application.Context.SendBroadcast(installShortcutIntent);
                     return true;
                 }
             }

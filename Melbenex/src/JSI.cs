@@ -88,7 +88,7 @@ namespace Melbenex
                 arguments = argumentsJSONEncoded == "" ? null : JsonConvert.DeserializeObject<object[]>(argumentsJSONEncoded);
             } catch (Exception e)
             {
-                A.Log(LogLevel.ERROR, "JSI", "Malformed argumentuments JSON. " + (e.InnerException != null ? e.InnerException.Message : e.Message), new[] { moduleName, methodName, argumentsJSONEncoded });
+                A.Log(LogLevel.ERROR, "JSI", "Malformed arguments JSON. " + (e.InnerException != null ? e.InnerException.Message : e.Message), new[] { moduleName, methodName, argumentsJSONEncoded });
                 return null;
             }
             #endregion

@@ -163,7 +163,7 @@ namespace Melbenex
                 string content = new StreamReader(await response.Content.ReadAsStreamAsync()).ReadToEnd();
                 if (!response.IsSuccessStatusCode)
                 {
-                    A.Log(LogLevel.ERROR, "JSI.HTTP.get", "HTTP response error 0 code", clientId, url, response.StatusCode, content);
+                    A.Log(LogLevel.ERROR, "JSI.HTTP.get", "HTTP response error status code", clientId, url, response.StatusCode, content);
                 }
                 return !response.IsSuccessStatusCode && !configuration("ReturnContentOnNavigateError", clientId) ? null : content;
             });

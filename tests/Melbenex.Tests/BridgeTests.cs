@@ -198,7 +198,7 @@ namespace Melbenex.Tests
                 Assert.Null(jsi.Invoke("Nomodulepath", "[]"));
                 Assert.Contains(logs, l => l.StartsWith("ERROR Malformed methodPath"));
                 Assert.Null(jsi.Invoke("Base_test", "[1,"));
-                Assert.Contains(logs, l => l.StartsWith("ERROR Malformed argumentuments JSON"));
+                Assert.Contains(logs, l => l.StartsWith("ERROR Malformed arguments JSON"));
                 Assert.Null(jsi.Invoke("Crypt_MD5_hash", "[1, 2]"));
                 Assert.Contains(logs, l => l.Contains("MD5_hash(String data)"));
 
