@@ -46,7 +46,6 @@ namespace Melbenex
             var cookies = Cookies(clientId).GetCookies(new Uri((secure ? "https://" : "http://") + domain));
             
             if (cookies == null) return;
-            cookies.GetEnumerator().Reset();
 
             foreach (Cookie cookie in cookies)
                 if (cookie.Name.ToLower() == name)
@@ -67,7 +66,6 @@ namespace Melbenex
             // An empty string means no collection, while null below means the collection held no
             // cookie of that name.
             if (cookies == null) return "";
-            cookies.GetEnumerator().Reset();
 
             foreach (Cookie cookie in cookies)
                 if (cookie.Name.ToLower() == name)

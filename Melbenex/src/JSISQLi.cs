@@ -65,7 +65,6 @@ namespace Melbenex
 
         public bool open(string file, JavascriptCallback callback = null, string connectionId = null)
         {
-            connectionId?.ToLower();
             return connect("Data Source=" + file, callback, connectionId);
         }
 
